@@ -1,0 +1,318 @@
+using BurnLibrary.Info;
+using Rebecca.Managers;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Text;
+
+namespace Rebecca.Units
+{
+    public class RecoveryMediaRequirement
+    {
+        public enum MEDIA_TYPE { CD, DVD, DVD_DL, BD, USB_FLASH_DRIVE, NO_RECORDER, UNKNOWN }
+        public static string DatDVD {
+            get {
+                return AppDomain.CurrentDomain.BaseDirectory + "dvd.bin";
+            }
+        }
+        public static string DatDVD_DL
+        {
+            get
+            {
+                return AppDomain.CurrentDomain.BaseDirectory + "dvd-dl.bin";
+            }
+        }
+
+        public MEDIA_TYPE MediaType { get; private set; }
+
+        public RecoveryMediaRequirement(MEDIA_TYPE mediaType)
+        {
+            MediaType = mediaType;
+        }
+
+        int _MediaCount = 0;
+
+        public int MediaCount {
+            get {
+                #region MediaCount
+                if (_MediaCount == 0)
+                {
+                    switch (MediaType)
+                    {
+                        case MEDIA_TYPE.CD:
+                        case MEDIA_TYPE.DVD:
+                        case MEDIA_TYPE.DVD_DL:
+                        case MEDIA_TYPE.BD:
+                            {
+                                string datname = DatDVD;
+
+                                if (MediaType == MEDIA_TYPE.DVD_DL) {
+                                    LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("DVD_DL"));
+                                    datname = DatDVD_DL;
+                                }
+
+
+
+                                if (File.Exists(datname))
+                                {
+                                    INIParser parser = new INIParser(datname);
+                                    _MediaCount = Convert.ToInt32( parser.Read("MediaCount", "Count"));
+                                    return _MediaCount;
+                                }
+
+                                FileStream fileStream = new FileStream(datname, FileMode.CreateNew, FileAccess.Write, FileShare.None);
+                                StreamWriter writer = new System.IO.StreamWriter(fileStream, Encoding.Unicode);
+
+
+                                long discSize = 0;
+                                int PieceSize = ConfigManager.MediaInfo.GetMediaCapacity(MediaType);
+                                LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("PieceSize={0}", PieceSize));
+
+                                List<FilePairing> firstDiskFilesPairing = new List<FilePairing>();
+
+
+                                #region MediaCount
+
+
+                                List<FilePairing> imagefiles = RecoveryPartitionManager.GetImageCopyList(true);
+
+
+                                firstDiskFilesPairing.AddRange(imagefiles);
+
+                                foreach (FilePairing pairing in firstDiskFilesPairing)
+                                {
+                                    if (pairing.SourcePathName != null)
+                                    {
+                                        System.IO.FileInfo sourceFileInfo = new System.IO.FileInfo(pairing.SourcePathName);
+
+                                        discSize += sourceFileInfo.Length;
+
+
+                                        LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("{0} Size:{1} Total Size:{2}", pairing.SourcePathName, sourceFileInfo.Length, discSize));
+
+                                    }
+                                }
+
+                                // 從第2片碟開始之後檔案大小的計算 offset
+                                discSize += (5 * 1024 * 1024); // 5M
+                                LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("Finished file search FirstDiscSystemFileSize {0}", discSize));
+
+
+                                LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("---handle image swm file---"));
+                                #region handle image swm file
+
+
+                                int cnt = 0;
+                                long comparativeSize = 0;
+                                List<FilePairing> swmfiles = new List<FilePairing>();
+                                int index = 1;
+                                string windowsinstall = System.IO.Path.GetDirectoryName(RecoveryPartitionManager.BaseWimPathName);
+                                string instamgeFileName = @"\install.swm";
+                                string windowsinstallFile = (String.Format("{0}{1}", windowsinstall, instamgeFileName));
+                                while (File.Exists(windowsinstallFile))
+                                {
+                                    System.IO.FileInfo windowsSourceFileInfo = new System.IO.FileInfo(windowsinstallFile);
+                                    FilePairing windowFile = new FilePairing(windowsinstallFile, instamgeFileName, System.IO.FileAttributes.Normal, windowsSourceFileInfo.Length);
+
+                                    int ii = 0;
+                                    foreach (FilePairing swm in swmfiles)
+                                    {
+                                        if (windowFile.Length <= swm.Length)
+                                            ii++;
+                                    }
+
+
+                                    swmfiles.Insert(ii, windowFile);
+
+                                    index++;
+                                    instamgeFileName = (String.Format(@"\install{0}.swm", index));
+                                    windowsinstallFile = (String.Format("{0}{1}", windowsinstall, instamgeFileName));
+                                }
+
+                                #endregion
+                                LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("--- handle FACTORY UPDATE SWM file ---"));
+                                    #region handle FACTORY UPDATE SWM file
+                                index = 1;
+                                string factoryupdate = System.IO.Path.GetDirectoryName(RecoveryPartitionManager.FactoryPathPathRoot);
+                                string factoryupdateimagFilegiName = (@"\factoryupdate.swm");
+                                string factoryupdateimagFileName = (String.Format("{0}{1}", factoryupdate, factoryupdateimagFilegiName));
+                                while (File.Exists(factoryupdateimagFileName))
+                                {
+                                    int ii = 0;
+                                    System.IO.FileInfo factoryupdateSourceFileInfo = new System.IO.FileInfo(factoryupdateimagFileName);
+                                    FilePairing factoryupdateFile = new FilePairing(factoryupdateimagFileName, factoryupdateimagFilegiName, System.IO.FileAttributes.Normal, factoryupdateSourceFileInfo.Length);
+
+                                    foreach (FilePairing swm in swmfiles)
+                                    {
+                                        if (factoryupdateFile.Length <= swm.Length)
+                                            ii++;
+                                    }
+
+                                    swmfiles.Insert(ii, factoryupdateFile);
+
+
+                                    index++;
+                                    factoryupdateimagFilegiName = (String.Format(@"\factoryupdate{0}.swm", index));
+                                    factoryupdateimagFileName = (String.Format("{0}{1}", factoryupdate, factoryupdateimagFilegiName));
+                                }
+
+                                #endregion
+                                LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("--- handle FACTORY UPDATE WIM file ---"));
+                                #region handle FACTORY UPDATE WIM file
+                                factoryupdate = System.IO.Path.GetDirectoryName(RecoveryPartitionManager.FactoryPathPathRoot);
+                                factoryupdateimagFilegiName = (@"\factoryupdate.wim");
+                                factoryupdateimagFileName = (String.Format("{0}{1}", factoryupdate, factoryupdateimagFilegiName));
+                                if (File.Exists(factoryupdateimagFileName))
+                                {
+                                    int ii = 0;
+                                    System.IO.FileInfo factoryupdateSourceFileInfo = new System.IO.FileInfo(factoryupdateimagFileName);
+                                    FilePairing factoryupdateFile = new FilePairing(factoryupdateimagFileName, factoryupdateimagFilegiName, System.IO.FileAttributes.Normal, factoryupdateSourceFileInfo.Length);
+
+                                    foreach (FilePairing swm in swmfiles)
+                                    {
+                                        if (factoryupdateFile.Length <= swm.Length)
+                                            ii++;
+                                    }
+
+                                    swmfiles.Insert(ii, factoryupdateFile);
+
+                                }
+
+                                #endregion
+                                #endregion
+                                #region Splitting disk n has (n-1, n+1) two dependencies
+                                // Step 1 try to fill in part or all
+                                // Handle swm file
+                                long size = 0;
+                                while (swmfiles.Count > 0)
+                                {
+                                    int i = 0;
+                                    string key = "";
+
+                                    List<FilePairing> singleMediaDependencyFiles = new List<FilePairing>();
+                                    cnt++;
+                                    size = 0;
+                                    do
+                                    {
+                                        FilePairing file = swmfiles[i];
+                                        if (cnt == 1)
+                                        {
+                                            comparativeSize = UnitConvert.ByteToMB(size + file.Length + discSize);//當disk==1包含系統檔案大小
+                                        }
+                                        else
+                                        {
+                                            comparativeSize = UnitConvert.ByteToMB(size + file.Length);//當@disk>1其餘disk使用最普通運算
+                                        }
+                                        if (comparativeSize < PieceSize)
+                                        {
+                                            size = size + file.Length;
+                                            key += System.IO.Path.GetFileName(file.SourcePathName);
+                                            swmfiles.Remove(file);
+                                            singleMediaDependencyFiles.Add(file);
+                                        }
+                                        else
+                                        {
+                                            i++;
+                                        }
+                                    } while (i < swmfiles.Count);
+                                    if (cnt == 1)
+                                    {
+                                        singleMediaDependencyFiles.AddRange(firstDiskFilesPairing);// 這邊要加上第一顆disc的檔案 
+                                        size += discSize;
+                                    }
+
+                                    LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("MediaRequirement: Size is over with current disc. DiskCnt={0} compSize={1}", cnt, comparativeSize));
+                                    // add disc final size information
+                                    writer.WriteLine(string.Format(""));
+                                    writer.WriteLine(string.Format("[Disk{0}]", cnt - 1));
+                                    writer.WriteLine(string.Format("Key={0}", key));
+                                    writer.WriteLine(string.Format("PieceMB={0}", PieceSize));
+                                    writer.WriteLine(string.Format("SizeMB={0}", (size / 1024 / 1024)));
+                                    writer.WriteLine(string.Format("Size={0}", size));
+
+                                    int subIndex = 0;
+                                    foreach (FilePairing pairf in singleMediaDependencyFiles)
+                                    {
+                                        subIndex++;
+                                        writer.WriteLine(string.Format("source{0}={1}", subIndex, pairf.SourcePathName.Substring(2)));
+                                        writer.WriteLine(string.Format("target{0}={1}", subIndex, pairf.TargetPathName));
+                                    }
+                                }
+                                #endregion
+                                _MediaCount = cnt;
+                                writer.WriteLine(string.Format(""));
+                                writer.WriteLine(string.Format("[MediaCount]"));
+                                writer.WriteLine(string.Format("Count={0}", _MediaCount));
+                                writer.Flush();
+                                writer.Close();
+                                break;
+                            }
+                        case MEDIA_TYPE.USB_FLASH_DRIVE:
+                            {
+                                _MediaCount = 1;
+                                break;
+                            }
+
+                    }
+                }
+                #endregion
+
+                return _MediaCount;
+            }
+        }
+
+        public bool OnlyFactoryUpdateInLastPiece
+        {
+            get
+            {
+                switch (MediaType)
+                {
+                    case MEDIA_TYPE.CD:
+                    case MEDIA_TYPE.DVD:
+                    case MEDIA_TYPE.DVD_DL:
+                    case MEDIA_TYPE.BD:
+                        {
+                            int PieceSize = ConfigManager.MediaInfo.GetMediaCapacity(MediaType);
+
+
+
+
+                            // ( Wim factoryupdate ) to check factoryupdate + install.swm + factoryupdate.swm // factoryupdate.wim is not involved.
+                            long SystemSize = 0;
+                            SystemSize += RecoveryPartitionManager.GetImageSizeInByte(false);
+
+                            SystemSize += RecoveryPartitionManager.GetFactorySizeInByte();// 考慮腳本更新所佔空間
+                            long factorySize = UnitConvert.ByteToMB(SystemSize);
+
+                            int discCnt = 0;
+                            if (factorySize <= PieceSize)
+                                return false;
+
+
+                            // windows + Osimage + restorefeactoryfilder
+                            SystemSize = RecoveryPartitionManager.GetImageSizeInByte(true);
+                            factorySize = UnitConvert.ByteToMB(SystemSize);
+
+              
+                            discCnt = (int)Math.Ceiling((double)(factorySize * 1.0 / PieceSize));
+                     
+                            long FactorySize = UnitConvert.ByteToMB(RecoveryPartitionManager.GetFactorySizeInByte());
+                            long RestSize = PieceSize * discCnt - factorySize;
+                            // if lastpiece restSize < factorySize, it means lastpiece only left factoryupdate files.
+                            if (RestSize < FactorySize)
+                                return true;
+                            else
+                                return false;
+
+                        }
+                    case MEDIA_TYPE.USB_FLASH_DRIVE:
+                        return false;
+                    default:
+                        throw new NotSupportedException("OnlyFactoryUpdateInLastPiece Not Supported");
+                }
+
+            }
+        }
+
+    }
+}
