@@ -1,0 +1,1 @@
+namespace Storage.Interop.IMAPIv2 { }
