@@ -162,6 +162,7 @@ namespace BurnLibrary.Info
                 case PROFILE_TYPE.DDCDR:
                 case PROFILE_TYPE.DDCDRW:
                 case PROFILE_TYPE.DVDPlusRWDualLayer:
+                case PROFILE_TYPE.DVDPlusRDualLayer:
                 case PROFILE_TYPE.BDRSequential:
                 case PROFILE_TYPE.BDRRandomRecording:
                 case PROFILE_TYPE.BDRE:

@@ -1,1 +1,0 @@
-namespace Storage.Interop.IMAPIv2 { }
