@@ -141,6 +141,7 @@ namespace Rebecca.Managers
 				}
 
 				LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("    ExitCode: {0}", process.ExitCode));
+				RetValue = process.ExitCode;
 
 				if (entry.ReturnCodeList != null)
 				{
