@@ -12,9 +12,9 @@ using System.ComponentModel;
 
 namespace Rebecca.Animations
 {
-	public partial class LoadingAni : UserControl
+	public partial class LoadingAni1c14 : UserControl
 	{
-        public LoadingAni()
+        public LoadingAni1c14()
 		{
             InitializeComponent();
 
@@ -102,6 +102,16 @@ namespace Rebecca.Animations
                 LogManager.LogException(methodName, ex);
             }
 		}
+
+        /// <summary>
+        /// Starts Worker_RunAnimation on a BackgroundWorker; StopAnimaiton ends its loop.
+        /// </summary>
+        public void StartAnimation()
+        {
+            BackgroundWorker worker = new BackgroundWorker();
+            worker.DoWork += new DoWorkEventHandler(Worker_RunAnimation);
+            worker.RunWorkerAsync();
+        }
 
         public void StopAnimaiton()
         {
