@@ -151,26 +151,26 @@ public class BurnLibraryTests : IDisposable
     public void LogWriter_IndentsOneTabPerLevelAndStopsAtZero()
     {
         string log = Path.Combine(_dir, "test.log");
-        for (int i = 0; i < 100; i++) LogWriter.DecreaseLogLevel();
-        LogWriter.LogPath = log;
+        for (int i = 0; i < 100; i++) BurnLibrary.LogManager.LogWriter.DecreaseLogLevel();
+        BurnLibrary.LogManager.LogWriter.LogPath = log;
         try
         {
-            LogWriter.WriteLog("L0");
-            LogWriter.IncreaseLogLevel();
-            LogWriter.WriteLog("L1");
-            LogWriter.IncreaseLogLevel();
-            LogWriter.WriteLog("L2a\nL2b");
-            LogWriter.DecreaseLogLevel();
-            LogWriter.DecreaseLogLevel();
-            LogWriter.DecreaseLogLevel();
-            LogWriter.WriteLog("B0");
-            LogWriter.IncreaseLogLevel();
-            LogWriter.WriteLog("B1");
-            LogWriter.DecreaseLogLevel();
+            BurnLibrary.LogManager.LogWriter.WriteLog("L0");
+            BurnLibrary.LogManager.LogWriter.IncreaseLogLevel();
+            BurnLibrary.LogManager.LogWriter.WriteLog("L1");
+            BurnLibrary.LogManager.LogWriter.IncreaseLogLevel();
+            BurnLibrary.LogManager.LogWriter.WriteLog("L2a\nL2b");
+            BurnLibrary.LogManager.LogWriter.DecreaseLogLevel();
+            BurnLibrary.LogManager.LogWriter.DecreaseLogLevel();
+            BurnLibrary.LogManager.LogWriter.DecreaseLogLevel();
+            BurnLibrary.LogManager.LogWriter.WriteLog("B0");
+            BurnLibrary.LogManager.LogWriter.IncreaseLogLevel();
+            BurnLibrary.LogManager.LogWriter.WriteLog("B1");
+            BurnLibrary.LogManager.LogWriter.DecreaseLogLevel();
         }
         finally
         {
-            LogWriter.LogPath = "";
+            BurnLibrary.LogManager.LogWriter.LogPath = "";
         }
 
         var indents = File.ReadAllLines(log)
