@@ -2,7 +2,8 @@
  * Removes the recovery partition(s) for RemovingRPPage. Windows RE is first moved off the
  * partitions with REAgentC where it is enabled, then diskpart deletes the tool partition (and the
  * data partition when there is a second one), gives the space back to the system volume, and
- * Windows RE is enabled again on the system volume.
+ * Windows RE is enabled again on the system volume. Also the non-UI steps of the restart into
+ * system recovery that Window1 runs: the upgrade check, the next boot and the restart.
  */
 using System;
 using System.Collections.Generic;
@@ -56,14 +57,16 @@ namespace Rebecca
                 bool winRE = RecoveryPartitionManager.ExistsPartWinRE;
                 if (winRE)
                 {
-                    RunTool(ConfigManager.REAgentC.ExePath, "/disable");
+                    RunTool(ConfigManager.REAgentC.ExePath, "/disable", out _);
                 }
 
                 string script = Path.GetTempFileName();
                 try
                 {
                     File.WriteAllLines(script, GetRemoveRPScript(partitions, Path.GetPathRoot(Environment.SystemDirectory)));
-                    e.Result = RunTool(ConfigManager.Diskpart.ExePath, string.Format("/s \"{0}\"", script)) == 0;
+                    int exitCode;
+                    RunTool(ConfigManager.Diskpart.ExePath, string.Format("/s \"{0}\"", script), out exitCode);
+                    e.Result = exitCode == 0;
                 }
                 finally
                 {
@@ -72,7 +75,7 @@ namespace Rebecca
 
                 if (winRE)
                 {
-                    RunTool(ConfigManager.REAgentC.ExePath, "/enable");
+                    RunTool(ConfigManager.REAgentC.ExePath, "/enable", out _);
                 }
             }
             catch (Exception ex)
@@ -109,24 +112,90 @@ namespace Rebecca
         }
 
         /// <summary>
-        /// Runs a console tool hidden, logs its output and returns its exit code.
+        /// True when the installed Windows edition (MachineManager.OSEdition) differs from the
+        /// edition of the factory image in the recovery partition, as Dism reports it.
         /// </summary>
-        private static int RunTool(string fileName, string arguments)
+        public static bool IsSystemUpgraded()
+        {
+            string installedEdition = MachineManager.OSEdition;
+            string imagePathName = RecoveryPartitionManager.BaseWimPathName;
+            if (installedEdition == "" || imagePathName == "")
+            {
+                return false;
+            }
+
+            int exitCode;
+            string imageEdition = GetEdition(RunTool(ConfigManager.Dism.ExePath, string.Format("/Get-WimInfo /WimFile:\"{0}\" /Index:1", imagePathName), out exitCode));
+            LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("Installed edition = {0}, image edition = {1}", installedEdition, imageEdition));
+            return imageEdition != "" && !string.Equals(imageEdition, installedEdition, StringComparison.OrdinalIgnoreCase);
+        }
+
+        /// <summary>
+        /// The value of the "Edition : X" line of Dism's image information, or "" without one.
+        /// </summary>
+        internal static string GetEdition(string dismOutput)
+        {
+            string edition = "";
+            foreach (string line in dismOutput.Split('\n'))
+            {
+                string[] pair = line.Split(new char[] { ':' }, 2);
+                if (pair.Length == 2 && pair[0].Trim() == "Edition")
+                {
+                    edition = pair[1].Trim();
+                }
+            }
+            return edition;
+        }
+
+        /// <summary>
+        /// Sets the next boot into Windows RE on the recovery partition (REAgentC /boottore) and
+        /// records it in MachineManager.NextBootFromRP; false when REAgentC fails.
+        /// </summary>
+        public static bool SetNextBootIntoRecovery()
+        {
+            int exitCode;
+            RunTool(ConfigManager.REAgentC.ExePath, "/boottore", out exitCode);
+            MachineManager.NextBootFromRP = exitCode == 0;
+            return MachineManager.NextBootFromRP;
+        }
+
+        /// <summary>
+        /// Restarts Windows at once.
+        /// </summary>
+        public static void RestartSystem()
+        {
+            int exitCode;
+            RunTool(Path.Combine(Environment.SystemDirectory, "shutdown.exe"), "/r /t 0", out exitCode);
+        }
+
+        /// <summary>
+        /// Runs a console tool hidden and returns its output; exitCode is -1 when it did not start.
+        /// </summary>
+        internal static string RunTool(string fileName, string arguments, out int exitCode)
         {
             LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("    Command: {0} {1}", fileName, arguments));
-
-            ProcessStartInfo psi = new ProcessStartInfo(fileName, arguments);
-            psi.UseShellExecute = false;
-            psi.RedirectStandardOutput = true;
-            psi.CreateNoWindow = true;
-            psi.WindowStyle = ProcessWindowStyle.Hidden;
-
-            using (Process process = Process.Start(psi))
+            exitCode = -1;
+            try
             {
-                LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, process.StandardOutput.ReadToEnd());
-                process.WaitForExit();
-                LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("    ExitCode = {0}", process.ExitCode));
-                return process.ExitCode;
+                ProcessStartInfo psi = new ProcessStartInfo(fileName, arguments);
+                psi.UseShellExecute = false;
+                psi.RedirectStandardOutput = true;
+                psi.CreateNoWindow = true;
+                psi.WindowStyle = ProcessWindowStyle.Hidden;
+
+                using (Process process = Process.Start(psi))
+                {
+                    string output = process.StandardOutput.ReadToEnd();
+                    process.WaitForExit();
+                    exitCode = process.ExitCode;
+                    LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("    ExitCode = {0}", exitCode));
+                    return output;
+                }
+            }
+            catch (Exception ex)
+            {
+                LogManager.LogException("Director.RunTool", ex);
+                return "";
             }
         }
     }

@@ -124,12 +124,8 @@ namespace Rebecca
         /// </summary>
         public static bool Worker_IsWimBootImage()
         {
-            string flag = new INIParser(Window1.CONFIG_FILE).Read("FLAGS", "WIMBOOT");
-            if (string.IsNullOrEmpty(flag))
-            {
-                return false;
-            }
-            return File.Exists(Path.GetPathRoot(Environment.SystemDirectory) + flag);
+            INIParser ini_config = new INIParser(Window1.CONFIG_FILE);
+            return File.Exists(Path.GetPathRoot(Environment.SystemDirectory) + ini_config.Read("FLAGS", "WIMBOOT"));
         }
 
         /// <summary>

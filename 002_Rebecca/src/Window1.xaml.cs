@@ -384,7 +384,7 @@ namespace Rebecca
             ShowPage(new LoadingPage());
 
             BackgroundWorker worker = new BackgroundWorker();
-            worker.DoWork += delegate (object s, DoWorkEventArgs args) { args.Result = IsSystemUpgraded(); };
+            worker.DoWork += delegate (object s, DoWorkEventArgs args) { args.Result = Director.IsSystemUpgraded(); };
             worker.RunWorkerCompleted += delegate (object s, RunWorkerCompletedEventArgs args)
             {
                 if (args.Error == null && (bool)args.Result)
@@ -403,86 +403,18 @@ namespace Rebecca
         }
 
         /// <summary>
-        /// True when the installed Windows edition (MachineManager.OSEdition) differs from the
-        /// edition of the factory image in the recovery partition, as Dism reports it.
-        /// </summary>
-        private static bool IsSystemUpgraded()
-        {
-            string installedEdition = MachineManager.OSEdition;
-            string imagePathName = RecoveryPartitionManager.BaseWimPathName;
-            if (installedEdition == "" || imagePathName == "")
-            {
-                return false;
-            }
-
-            string imageEdition = "";
-            foreach (string line in RunTool(ConfigManager.Dism.ExePath, string.Format("/Get-WimInfo /WimFile:\"{0}\" /Index:1", imagePathName)).Split('\n'))
-            {
-                string[] pair = line.Split(new char[] { ':' }, 2);
-                if (pair.Length == 2 && pair[0].Trim() == "Edition")
-                {
-                    imageEdition = pair[1].Trim();
-                }
-            }
-
-            LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("Installed edition = {0}, image edition = {1}", installedEdition, imageEdition));
-            return imageEdition != "" && !string.Equals(imageEdition, installedEdition, StringComparison.OrdinalIgnoreCase);
-        }
-
-        /// <summary>
-        /// The next boot goes into Windows RE on the recovery partition (REAgentC /boottore), then
-        /// Windows restarts. If REAgentC fails the menu comes back.
+        /// The next boot goes into recovery, then Windows restarts. If that cannot be set the menu
+        /// comes back.
         /// </summary>
         private void RestartIntoRecovery(object sender, EventArgs e)
         {
-            MachineManager.NextBootFromRP = true;
-            int exitCode;
-            RunTool(ConfigManager.REAgentC.ExePath, "/boottore", out exitCode);
-            if (exitCode != 0)
+            if (!Director.SetNextBootIntoRecovery())
             {
-                MachineManager.NextBootFromRP = false;
                 ShowMenu(null, null);
                 return;
             }
 
-            RunTool(Path.Combine(Environment.SystemDirectory, "shutdown.exe"), "/r /t 0", out exitCode);
-        }
-
-        private static string RunTool(string fileName, string arguments)
-        {
-            int exitCode;
-            return RunTool(fileName, arguments, out exitCode);
-        }
-
-        /// <summary>
-        /// Runs a console tool hidden and returns its output; exitCode is -1 when it did not start.
-        /// </summary>
-        private static string RunTool(string fileName, string arguments, out int exitCode)
-        {
-            LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("    Command: {0} {1}", fileName, arguments));
-            exitCode = -1;
-            try
-            {
-                ProcessStartInfo psi = new ProcessStartInfo(fileName, arguments);
-                psi.UseShellExecute = false;
-                psi.RedirectStandardOutput = true;
-                psi.CreateNoWindow = true;
-                psi.WindowStyle = ProcessWindowStyle.Hidden;
-
-                using (Process process = Process.Start(psi))
-                {
-                    string output = process.StandardOutput.ReadToEnd();
-                    process.WaitForExit();
-                    exitCode = process.ExitCode;
-                    LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("    ExitCode = {0}", exitCode));
-                    return output;
-                }
-            }
-            catch (Exception ex)
-            {
-                LogManager.LogException("Window1.RunTool", ex);
-                return "";
-            }
+            Director.RestartSystem();
         }
         #endregion
         #endregion
