@@ -271,7 +271,7 @@ namespace Rebecca.Managers
             {
                 RecorderInfo recorderInfo = recorderInfoList[indexRecorder];
                 List<PROFILE_TYPE> recorderSupportedList = new List<PROFILE_TYPE>();
-                recorderInfo.GetSupportedWritableMediaTypeList(ref recorderSupportedList);
+                recorderInfo.GetSupportedWritableMediaTypeList(out recorderSupportedList);
                 for (int indexSupport = 0; indexSupport < recorderSupportedList.Count; ++indexSupport)
                 {
                     PROFILE_TYPE discType = recorderSupportedList[indexSupport];
