@@ -207,12 +207,5 @@ namespace Rebecca
             }
         }
         #endregion
-
-        #region software reinstall (filled in Director.Software.cs)
-        #endregion
-
-        #region recovery media (filled in Director.RecoveryMedia.cs)
-        #endregion
-
     }
 }
