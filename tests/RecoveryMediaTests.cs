@@ -1,10 +1,9 @@
 /*
  * Recovery media creation through Director as CreatingRecoveryMediaPage runs it, on the IMAPI2
- * stand-in (IMAPI2_STUB_DIR): one disc of a DVD set from a made-up dat file (the format
- * RecoveryMediaRequirement.MediaCount writes, at its fixed place next to the program) burned to the
- * stand-in; the pieces of a file that spans discs, cut and merged again with scaled sizes; the
- * copy-and-verify step of the USB flash drive; the status record after a piece; the detection of
- * the next blank disc; then the failure branches. The recovery partition's Windows paths cannot be
+ * stand-in (IMAPI2_STUB_DIR): the discs of a DVD set from a made-up dat file (the format
+ * RecoveryMediaRequirement.MediaCount writes, at its fixed place next to the program), each file
+ * whole, burned to the stand-in; the copy-and-verify step of the USB flash drive; the status record
+ * after a piece; the detection of the next blank disc; then the failure branches. The recovery partition's Windows paths cannot be
  * seen here, so the dat's sources are absolute paths and the drive root in front of them is empty.
  */
 using System;
@@ -86,15 +85,24 @@ public class RecoveryMediaTests : IDisposable
     }
 
     [Fact]
-    public void DiscPiece_FromTheDat_IsBurnedThroughBurnLibrary()
+    public void DiscPieces_FromTheDat_AreBurnedWholeThroughBurnLibrary()
     {
-        string swm = MakeFile("rp/preload/install2.swm", 3000);
+        // The plan puts install.swm whole on disc 1, larger than a DVD less the PE's 800 MB
+        // (a sparse file, so no disk space is used).
+        string swm = MakeFile("rp/preload/install.swm", 0);
+        long big = (4284 - 800 + 1) * 1024L * 1024L;
+        using (FileStream f = File.OpenWrite(swm)) f.SetLength(big);
+        string swm2 = MakeFile("rp/preload/install2.swm", 3000);
         string boot = MakeFile("rp/boot/bcd", 100);
-        string dat = Dat(Path.Combine(_dir, "dvd.bin"), new[] { boot, @"\boot\bcd" }, new[] { swm, @"\install2.swm" });
+        string dat = Dat(Path.Combine(_dir, "dvd.bin"), new[] { boot, @"\boot\bcd", swm, @"\install.swm" }, new[] { swm2, @"\install2.swm" });
+
+        Assert.Equal(E_REPORT.SUCCESS, Director.PrepareDiscFiles(_worker, dat, 1, "", out List<FilePairing> files));
+        FilePairing whole = files.Single(f => f.TargetPathName == @"\install.swm");
+        Assert.Equal((swm, big), (whole.SourcePathName, new FileInfo(whole.SourcePathName).Length));
 
         // The disc worker's steps, as far as Mono can see them (Info.dat reads the recovery
         // partition's Windows paths): the 2nd disc's files from the dat, then the burn.
-        Assert.Equal(E_REPORT.SUCCESS, Director.PrepareDiscFiles(_worker, dat, 2, "", _dir, 800, 4284, out List<FilePairing> files));
+        Assert.Equal(E_REPORT.SUCCESS, Director.PrepareDiscFiles(_worker, dat, 2, "", out files));
         // Under Mono the burn call ends in Marshal.FinalReleaseComObject on the stand-in's stream
         // (a host limit, see BurnLibraryTests), so the disc is written but reported as failed.
         Assert.Equal(E_REPORT.FAIL_BURNING, Director.BurnDiscFiles(_worker, "E", files, 2));
@@ -108,35 +116,6 @@ public class RecoveryMediaTests : IDisposable
         }
         Assert.Equal(new[] { PROGRESS_STAGE.SPLIT_FILE, PROGRESS_STAGE.BURN_DISC }, Stages());
         lock (_reports) Assert.Contains(_reports, r => r.UserState is BurnStatus && r.ProgressPercentage == 100);
-    }
-
-    [Fact]
-    public void FileSpanningDiscs_IsCutPerDiscAndMergesBack()
-    {
-        // Scaled: 1 MB in front on the first disc (the PE's place) and 2 MB discs.
-        string image = MakeFile("rp/install.swm", 4 * 1024 * 1024 + 512 * 1024);
-        string small = MakeFile("rp/small.txt", 10);
-        string dat = Dat(Path.Combine(_dir, "dvd.bin"), new[] { image, @"\install.swm", small, @"\small.txt" },
-                         new[] { image, @"\install.swm" }, new[] { image, @"\install.swm" });
-        string merged = Path.Combine(_dir, "merged", "install.swm");
-        Directory.CreateDirectory(Path.GetDirectoryName(merged));
-
-        var sizes = new List<long>();
-        for (int n = 1; n <= 3; n++)
-        {
-            string temp = Directory.CreateDirectory(Path.Combine(_dir, "disc" + n)).FullName;
-            Assert.Equal(E_REPORT.SUCCESS, Director.PrepareDiscFiles(_worker, dat, n, "", temp, 1, 2, out List<FilePairing> files));
-            FilePairing piece = files.Single(f => f.TargetPathName.StartsWith(@"\install.swm"));
-            Assert.Equal(@"\install.swm-" + n + ".bin", piece.TargetPathName);
-            Assert.Equal(n == 1, files.Any(f => f.TargetPathName == @"\small.txt"));
-            sizes.Add(new FileInfo(piece.SourcePathName).Length);
-            File.Copy(piece.SourcePathName, merged + "-" + n + ".bin");
-        }
-
-        Assert.Equal(new long[] { 1 << 20, 2 << 20, 3 << 19 }, sizes);
-        Assert.True(SplitMergeManager.Worker_MergeFiles(_worker, merged, merged + ".out"));
-        Assert.Equal(File.ReadAllBytes(image), File.ReadAllBytes(merged + ".out"));
-        lock (_reports) Assert.Contains(_reports, r => (r.UserState as ProgressInfo)?.Stage == PROGRESS_STAGE.SPLIT_FILE && r.ProgressPercentage == 100);
     }
 
     [Fact]
@@ -212,9 +191,9 @@ public class RecoveryMediaTests : IDisposable
         switch (branch)
         {
             case "missing source":
-                Assert.Equal(E_REPORT.FAIL_PREPARING, Director.PrepareDiscFiles(_worker, dat, 1, "", _dir, 1, 2, out files)); break;
+                Assert.Equal(E_REPORT.FAIL_PREPARING, Director.PrepareDiscFiles(_worker, dat, 1, "", out files)); break;
             case "empty section":
-                Assert.Equal(E_REPORT.FAIL_PREPARING, Director.PrepareDiscFiles(_worker, dat, 2, "", _dir, 1, 2, out files)); break;
+                Assert.Equal(E_REPORT.FAIL_PREPARING, Director.PrepareDiscFiles(_worker, dat, 2, "", out files)); break;
             case "verify mismatch":
                 Assert.Equal(E_REPORT.FAIL_VERIFYING, Director.VerifyFiles(_worker, pair)); break;
             case "copy missing":

@@ -3,8 +3,8 @@
  * recovery-drive tool instead), the media requirements RequestMediaPage lists, the rating of a
  * fixed drive that may be a USB flash drive, and the workers CreatingRecoveryMediaPage runs: the
  * USB flash drive (active FAT32 partition, copy, verify, boot sector) and one disc of a DVD /
- * DVD DL / BD set (the disc's files from the dat file RecoveryMediaRequirement.MediaCount wrote,
- * pieces of a file that spans discs, the set's Info.dat, burn, verify). Each worker reports
+ * DVD DL / BD set (the disc's files, whole, from the dat file RecoveryMediaRequirement.MediaCount
+ * wrote, the set's Info.dat, burn, verify). Each worker reports
  * ProgressInfo stages to its page, records the status after each piece and leaves an E_REPORT in
  * e.Result. Worker_DetectInsertedMedia looks for the blank disc of the next piece.
  */
@@ -299,10 +299,7 @@ namespace Rebecca
             string sourceRoot = RecoveryPartitionManager.DataRootPath.TrimEnd('\\');
 
             List<FilePairing> files;
-            E_REPORT report = PrepareDiscFiles(worker, datPathName, nthPiece, sourceRoot, tempDir,
-                                               RecoveryMediaInfoManager.sizeDefaultPE,
-                                               ConfigManager.MediaInfo.GetMediaCapacity(requirement.MediaType),
-                                               out files);
+            E_REPORT report = PrepareDiscFiles(worker, datPathName, nthPiece, sourceRoot, out files);
             if (report != E_REPORT.SUCCESS)
             {
                 return report;
@@ -337,14 +334,11 @@ namespace Rebecca
 
         /// <summary>
         /// The n-th disc's files, from section [Disk{n-1}] source1/target1, source2/target2, ... of
-        /// the dat file; sourceRoot is put in front of each source. A file larger than a disc holds
-        /// (capacityMB, less offsetMB on the first disc) spans discs: SplitMergeManager cuts its
-        /// n-th piece into tempDir, and the disc carries it as "target-n.bin", the names
-        /// SplitMergeManager.Worker_MergeFiles joins again. Reports SPLIT_FILE.
+        /// the dat file; sourceRoot is put in front of each source. The dat's plan puts each file
+        /// whole on one disc, so each is burned whole. Reports SPLIT_FILE.
         /// </summary>
-        /// <returns>FAIL_PREPARING when the section lists no file, a source is missing or a
-        /// piece cannot be cut.</returns>
-        internal static E_REPORT PrepareDiscFiles(BackgroundWorker worker, string datPathName, int nthPiece, string sourceRoot, string tempDir, long offsetMB, long capacityMB, out List<FilePairing> files)
+        /// <returns>FAIL_PREPARING when the section lists no file or a source is missing.</returns>
+        internal static E_REPORT PrepareDiscFiles(BackgroundWorker worker, string datPathName, int nthPiece, string sourceRoot, out List<FilePairing> files)
         {
             LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("    Disc {0} files from {1}", nthPiece, datPathName));
             ReportStage(worker, PROGRESS_STAGE.SPLIT_FILE, 0);
@@ -363,7 +357,6 @@ namespace Rebecca
                 return E_REPORT.FAIL_PREPARING;
             }
 
-            long roomMB = capacityMB - ((nthPiece == 1) ? offsetMB : 0);
             for (int i = 0; i < entries.Count; i++)
             {
                 string source = entries[i][0];
@@ -372,18 +365,6 @@ namespace Rebecca
                 {
                     LogManager.LogMsg(LogManager.E_LEVEL.CRITICAL, string.Format("File \"{0}\" is not existing.", source));
                     return E_REPORT.FAIL_PREPARING;
-                }
-
-                long length = new FileInfo(source).Length;
-                if (length > UnitConvert.MBToByte(roomMB))
-                {
-                    string piecePathName = Path.Combine(tempDir, string.Format("{0}-{1}.bin", Path.GetFileName(source), nthPiece));
-                    if (!SplitMergeManager.Worker_SplitFile(worker, source, piecePathName, offsetMB, capacityMB, nthPiece) || !File.Exists(piecePathName))
-                    {
-                        return E_REPORT.FAIL_PREPARING;
-                    }
-                    source = piecePathName;
-                    target = string.Format("{0}-{1}.bin", target, nthPiece);
                 }
                 LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("    {0} => {1}", source, target));
                 files.Add(new FilePairing(source, target, FileAttributes.Normal, new FileInfo(source).Length));
