@@ -141,8 +141,8 @@ namespace Rebecca
 
         /// <summary>
         /// DiskManager's post event: obj is [drive letter, DriveType, DISC_TYPE, IsArrival]. The
-        /// media request page gets arrivals and removals; the creation page gets a disc while it
-        /// waits for the next one.
+        /// media request page gets arrivals and removals; the creation page gets a blank disc of
+        /// the set's type while it waits for the next one.
         /// </summary>
         private void MediaChanged(object obj, EventArgs e)
         {
@@ -168,8 +168,23 @@ namespace Rebecca
             CreatingRecoveryMediaPage creatingPage = _PageHost.Content as CreatingRecoveryMediaPage;
             if (creatingPage != null && _WaitingForDisc && isArrival && (DriveType)info[1] == DriveType.CDRom && (DISC_TYPE)info[2] != DISC_TYPE.NONE)
             {
-                _WaitingForDisc = false;
-                creatingPage.MediaArriveEvent(media, null);
+                // Handed on only when the page's own check finds a blank disc of the set's type in
+                // this drive; otherwise the page keeps waiting.
+                string driveLetter = ((string)info[0]).Substring(0, 1);
+                BackgroundWorker worker = new BackgroundWorker();
+                worker.DoWork += new DoWorkEventHandler(Director.Worker_DetectInsertedMedia);
+                worker.RunWorkerCompleted += delegate (object s, RunWorkerCompletedEventArgs args)
+                {
+                    foreach (List<object> match in (List<object>)args.Result)
+                    {
+                        if ((string)match[0] == driveLetter && _WaitingForDisc && _PageHost.Content == creatingPage)
+                        {
+                            _WaitingForDisc = false;
+                            creatingPage.MediaArriveEvent(match, null);
+                        }
+                    }
+                };
+                worker.RunWorkerAsync();
             }
         }
 
