@@ -113,7 +113,7 @@ namespace Rebecca
 
         /// <summary>
         /// True when the installed Windows edition (MachineManager.OSEdition) differs from the
-        /// edition of the factory image in the recovery partition, as Dism reports it.
+        /// edition of the factory image in the recovery partition, as Dism reports it (English labels).
         /// </summary>
         public static bool IsSystemUpgraded()
         {
@@ -125,7 +125,7 @@ namespace Rebecca
             }
 
             int exitCode;
-            string imageEdition = GetEdition(RunTool(ConfigManager.Dism.ExePath, string.Format("/Get-WimInfo /WimFile:\"{0}\" /Index:1", imagePathName), out exitCode));
+            string imageEdition = GetEdition(RunTool(ConfigManager.Dism.ExePath, string.Format("/English /Get-WimInfo /WimFile:\"{0}\" /Index:1", imagePathName), out exitCode));
             LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("Installed edition = {0}, image edition = {1}", installedEdition, imageEdition));
             return imageEdition != "" && !string.Equals(imageEdition, installedEdition, StringComparison.OrdinalIgnoreCase);
         }
