@@ -420,19 +420,14 @@ namespace Rebecca
             foreach (RecorderInfo recorder in recorders)
             {
                 string driveLetter = recorder.DriveLetter.Substring(0, 1);
-                bool isDiscInserted;
-                if (RecorderManager.IsDiscInserted(driveLetter, out isDiscInserted) != 0 || !isDiscInserted)
-                {
-                    continue;
-                }
-
                 MsftDiscFormat2Data burner;
                 if (RecorderManager.GetBurnerObject(driveLetter, out burner) != 0)
                 {
                     continue;
                 }
                 DISC_TYPE discType = (DISC_TYPE)burner.CurrentPhysicalMediaType;
-                bool isBlank = burner.MediaHeuristicallyBlank;
+                // With no disc the drive reports no physical type, and there is no blank state to ask.
+                bool isBlank = discType != DISC_TYPE.NONE && burner.MediaHeuristicallyBlank;
                 if (Marshal.IsComObject(burner))
                 {
                     Marshal.FinalReleaseComObject(burner);
