@@ -180,6 +180,28 @@ public class BurnLibraryTests : IDisposable
         Assert.Equal(new[] { "L0:0", "L1:1", "L2a:2", "L2b:2", "B0:0", "B1:1" }, indents);
     }
 
+    [Fact]
+    public void LogWriter_KeepsEveryLineOfThreadsLoggingAtOnce()
+    {
+        string log = Path.Combine(_dir, "threads.log");
+        BurnLibrary.LogManager.LogWriter.LogPath = log;
+        try
+        {
+            var threads = Enumerable.Range(0, 4).Select(t => new System.Threading.Thread(() =>
+            {
+                for (int i = 0; i < 200; i++) BurnLibrary.LogManager.LogWriter.WriteLog("T" + t + "-" + i);
+            })).ToList();
+            threads.ForEach(t => t.Start());
+            threads.ForEach(t => t.Join());
+        }
+        finally
+        {
+            BurnLibrary.LogManager.LogWriter.LogPath = "";
+        }
+
+        Assert.Equal(800, File.ReadAllLines(log).Count(l => Regex.IsMatch(l, @"\] T\d-\d+$")));
+    }
+
     [Theory]
     [InlineData(" d ", true, @"d:\")]
     [InlineData("E:", true, @"E:\")]
@@ -252,6 +274,15 @@ public class BurnLibraryTests : IDisposable
     {
         string source = WriteFile("a.txt", "a");
         Assert.Equal(kept, new FilePairing(source, @"\sub\a.txt", given).Attribute);
+    }
+
+    [Fact]
+    public void FilePairing_OfAMissingSource_IsNotBuilt()
+    {
+        string missing = Path.Combine(_dir, "missing.txt");
+        Assert.Null(new FilePairing(missing, @"\a.txt", FileAttributes.Normal).TargetPathName);
+        Assert.Null(new FilePairing(missing, @"\a.txt").TargetPathName);
+        Assert.Equal(@"\sub", new FilePairing(_dir, @"\sub").TargetPathName);
     }
 
     [Theory]

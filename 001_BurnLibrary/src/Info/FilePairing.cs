@@ -34,9 +34,8 @@ namespace BurnLibrary.Info
                 }
 
                 var info = new FileInfo(source);
-                // A directory skips the existence check; a path that is not a directory must exist
-                // as a file.
-                if ((info.Attributes & FileAttributes.Directory) != FileAttributes.Directory && !File.Exists(source))
+                // The source must exist as a folder or as a file.
+                if (!Directory.Exists(source) && !File.Exists(source))
                 {
                     throw new NotSupportedException(string.Format("File doesn't exist.\r\n(File: {0})",
                                                                   source));
@@ -75,7 +74,7 @@ namespace BurnLibrary.Info
                 }
 
                 var info = new FileInfo(source);
-                if ((info.Attributes & FileAttributes.Directory) != FileAttributes.Directory && !File.Exists(source))
+                if (!Directory.Exists(source) && !File.Exists(source))
                 {
                     throw new NotSupportedException(string.Format("File doesn't exist.\r\n(File: {0})",
                                                                   source));

@@ -2,8 +2,9 @@
  * Writes timestamped, thread-tagged log lines to a single file chosen through LogPath, indenting
  * each line with one tab per nesting level. Callers raise the level on entry to a routine and
  * lower it on exit, so nested calls appear indented beneath their callers. The level and the
- * indent string are static and shared by every thread. Logging stays off until LogPath is set, and
- * write failures are swallowed so logging never throws into the caller.
+ * indent string are static and shared by every thread, so changing them and writing a line take one
+ * lock. Logging stays off until LogPath is set, and write failures are swallowed so logging never
+ * throws into the caller.
  */
 using System;
 using System.IO;
@@ -21,6 +22,7 @@ namespace BurnLibrary.LogManager
         private static string _LogPath = "";
         private static int _LogLevel = 0;
         private static string LogSpace = "";
+        private static readonly object _LogLock = new object();
 
         /// <summary>
         /// Get the log full-path-name.
@@ -45,8 +47,11 @@ namespace BurnLibrary.LogManager
         /// </summary>
         public static void IncreaseLogLevel()
         {
-            _LogLevel++;
-            SetLogSpace(_LogLevel);
+            lock (_LogLock)
+            {
+                _LogLevel++;
+                SetLogSpace(_LogLevel);
+            }
         }
 
         /// <summary>
@@ -56,12 +61,15 @@ namespace BurnLibrary.LogManager
         {
             // Clamped at zero so an unmatched decrease cannot make the level negative, which would
             // make the new string call in SetLogSpace throw.
-            if (_LogLevel <= 0)
+            lock (_LogLock)
             {
-                return;
+                if (_LogLevel <= 0)
+                {
+                    return;
+                }
+                _LogLevel--;
+                SetLogSpace(_LogLevel);
             }
-            _LogLevel--;
-            SetLogSpace(_LogLevel);
         }
 
         /// <summary>
@@ -95,23 +103,27 @@ namespace BurnLibrary.LogManager
                     AssemblyVersion = Assembly.GetExecutingAssembly().GetName().Version.ToString();
                 }
                 // Each line of a multi-line message gets its own timestamp, thread id and indent,
-                // and the file is reopened in append mode for every line.
-                foreach (string str in log.Split('\n'))
+                // and the file is reopened in append mode for every line; the lock keeps a second
+                // thread from opening the file while this one holds it.
+                lock (_LogLock)
                 {
-                    using (writer = new StreamWriter(_LogPath, true))
+                    foreach (string str in log.Split('\n'))
                     {
-                        if (!string.IsNullOrEmpty(AssemblyVersion))
+                        using (writer = new StreamWriter(_LogPath, true))
                         {
-                            writer.WriteLine(string.Format("Assembly Version: {0}\r\n", AssemblyVersion));
-                            // Cleared after the first write so later lines in this call do not
-                            // repeat the header.
-                            AssemblyVersion = "";
+                            if (!string.IsNullOrEmpty(AssemblyVersion))
+                            {
+                                writer.WriteLine(string.Format("Assembly Version: {0}\r\n", AssemblyVersion));
+                                // Cleared after the first write so later lines in this call do not
+                                // repeat the header.
+                                AssemblyVersion = "";
+                            }
+                            writer.WriteLine(string.Format("[{0}] [{1}] {2}{3}",
+                                                           DateTime.Now,
+                                                           Thread.CurrentThread.ManagedThreadId,
+                                                           LogSpace,
+                                                           str));
                         }
-                        writer.WriteLine(string.Format("[{0}] [{1}] {2}{3}",
-                                                       DateTime.Now,
-                                                       Thread.CurrentThread.ManagedThreadId,
-                                                       LogSpace,
-                                                       str));
                     }
                 }
             }

@@ -54,8 +54,8 @@ namespace BurnLibrary.Worker
                                BurnVerificationLevel verificationLevel)
         {
             const string FUNCTION_NAME = "DiscFormat2Data.DiscFormat2Data";
-            // A failing setting is only logged, so the object is still built and may run with only
-            // some settings applied.
+            // A failing setting is logged and thrown on, so no writer is built that would burn with
+            // only some settings applied.
             try
             {
                 _worker = worker;
@@ -70,6 +70,7 @@ namespace BurnLibrary.Worker
             catch (Exception ex)
             {
                 LogWriter.WriteLog(FUNCTION_NAME, ex);
+                throw;
             }
         }
 
@@ -91,11 +92,10 @@ namespace BurnLibrary.Worker
             const string FUNCTION_NAME = "DiscFormat2Data.Dispose";
             try
             {
-                // Removes the handler that WriteDisc added before the COM object is released.
-                _burner.Update -= new IMAPIEventHandlerDelegate<IDiscFormat2Data, IDiscFormat2DataEventArgs>(_discFormat2Data_Update);
-
                 if (_burner != null)
                 {
+                    // Removes the handler that WriteDisc added before the COM object is released.
+                    _burner.Update -= new IMAPIEventHandlerDelegate<IDiscFormat2Data, IDiscFormat2DataEventArgs>(_discFormat2Data_Update);
                     System.Runtime.InteropServices.Marshal.FinalReleaseComObject(_burner);
                     _burner = null;
                 }
