@@ -43,7 +43,8 @@ public class RecoveryMediaTests : IDisposable
     public void Dispose()
     {
         Environment.SetEnvironmentVariable("IMAPI2_STUB_DIR", null);
-        File.Delete(RecoveryMediaRequirement.DatDVD);
+        foreach (RecoveryMediaRequirement.MEDIA_TYPE type in Enum.GetValues(typeof(RecoveryMediaRequirement.MEDIA_TYPE)))
+            File.Delete(new RecoveryMediaRequirement(type).DatName);
         Directory.Delete(_dir, true);
     }
 
@@ -174,7 +175,22 @@ public class RecoveryMediaTests : IDisposable
         }
     }
 
+    [Fact]
+    public void Requirements_WithoutSplitImage_PlanTheFirstDiscOfEachType()
+    {
+        // No recovery partition here, so no install.swm: disc 1 carries the first disc's files
+        // alone. The DVD plan cached before is not taken for the other disc types.
+        Dat(RecoveryMediaRequirement.DatDVD, new[] { "x", "y" }, new[] { "x", "y" }, new[] { "x", "y" });
+        var e = new DoWorkEventArgs(null);
+        Director.Worker_GetRecoveryMediaRequirement(null, e);
+
+        Assert.Equal(new[] { 1, 3, 1, 1 }, ((List<RecoveryMediaRequirement>)e.Result).Select(r => r.MediaCount));
+        string bd = new RecoveryMediaRequirement(RecoveryMediaRequirement.MEDIA_TYPE.BD).DatName;
+        Assert.Contains("[Disk0]", File.ReadAllText(bd, Encoding.Unicode));
+    }
+
     [Theory]
+    [InlineData("boot sector")]
     [InlineData("missing source")]
     [InlineData("empty section")]
     [InlineData("verify mismatch")]
@@ -190,6 +206,23 @@ public class RecoveryMediaTests : IDisposable
         List<FilePairing> files;
         switch (branch)
         {
+            case "boot sector":
+                // The USB flash drive's last step fails when the boot-sector tool does, and only then;
+                // the tool closes its output before it exits.
+                // Put where the program looks: the base folder and "Tools\<bits>\BOOTSECT.EXE", joined as it joins them.
+                string tool = AppDomain.CurrentDomain.BaseDirectory + Path.Combine("Tools", MachineManager.OSBit.ToString(), "BOOTSECT.EXE");
+                Directory.CreateDirectory(Path.GetDirectoryName(tool));
+                try
+                {
+                    foreach (int code in new[] { 1, 0 })
+                    {
+                        File.WriteAllText(tool, "#!/bin/sh\nexec >&-\nsleep 0.3\nexit " + code + "\n");
+                        System.Diagnostics.Process.Start("chmod", "+x \"" + tool + "\"").WaitForExit();
+                        Assert.Equal(code == 0, DiskManager.UpdateBootSect(@"E:\"));
+                    }
+                }
+                finally { File.Delete(tool); }
+                break;
             case "missing source":
                 Assert.Equal(E_REPORT.FAIL_PREPARING, Director.PrepareDiscFiles(_worker, dat, 1, "", out files)); break;
             case "empty section":

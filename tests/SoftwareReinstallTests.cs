@@ -102,4 +102,31 @@ public class SoftwareReinstallTests : IDisposable
 
         Assert.Equal(expected, (int)e.Result);
     }
+
+    [Fact]
+    public void InstallReplacesEachVariableOnceAndKeepsAnUnpairedPercentSign()
+    {
+        Directory.CreateDirectory(Path.Combine(_dir, "inst"));
+        string args = Path.Combine(_dir, "args.txt");
+        File.WriteAllText(Path.Combine(_dir, "inst", "setup.sh"), "#!/bin/sh\necho \"$@\" > \"" + args + "\"\n");
+        Process.Start("chmod", "+x \"" + Path.Combine(_dir, "inst", "setup.sh") + "\"").WaitForExit();
+        Environment.SetEnvironmentVariable("REBECCA_TEST_VAR", "a%b");
+        try
+        {
+            var entry = new SoftwareEntry
+            {
+                Title = "Made-up", SilentInstallExe = Path.Combine(_dir, "inst") + "\\setup.sh", SilentInstallPara = "%REBECCA_TEST_VAR% 100%",
+                MonitorChildProc = false, IgnorePNameList = new List<string>(),
+            };
+            var e = new DoWorkEventArgs(entry);
+            Director.Worker_InstallSoftware(null, e);
+
+            Assert.Equal(0, (int)e.Result);
+            Assert.Equal("a%b 100%", File.ReadAllText(args).Trim());
+        }
+        finally
+        {
+            Environment.SetEnvironmentVariable("REBECCA_TEST_VAR", null);
+        }
+    }
 }

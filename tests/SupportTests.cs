@@ -82,6 +82,37 @@ public class SupportTests : IDisposable
         Assert.Equal(new double[] { 40, 80, 100, 100 }, progress.Select(p => p.Percentage));
     }
 
+    [Fact]
+    public void CopyFailures_AreReportedAsFailure()
+    {
+        string a = MakeFile("src/a.bin", 10);
+        // The copy itself fails (its folder is missing), so there is no destination to mark.
+        Assert.False(FileManager.Worker_ClassicCopyFile(null, a, Path.Combine(_dir, "none", "a.bin"), 10, 0));
+        // The target's folder cannot be made, as a file stands in its place.
+        string blocker = MakeFile("blocker", 1);
+        Assert.False(FileManager.Worker_CopyFiles(null, new List<FilePairing> {
+            new FilePairing(a, Path.Combine(blocker, "sub", "a.bin"), FileAttributes.Normal) }));
+    }
+
+    [Fact]
+    public void LogManager_ThatCannotOpenItsFile_LetsOtherThreadsLog()
+    {
+        var field = typeof(LogManager).GetField("FilePathName", System.Reflection.BindingFlags.NonPublic | System.Reflection.BindingFlags.Static);
+        object path = field.GetValue(null);
+        field.SetValue(null, _dir);     // a folder: the log file cannot be opened
+        try
+        {
+            LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, "not written");
+            var other = new System.Threading.Thread(() => LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, "other thread"));
+            other.Start();
+            Assert.True(other.Join(5000));
+        }
+        finally
+        {
+            field.SetValue(null, path);
+        }
+    }
+
     // Continue and Quiet copy all of it (Quiet without further calls); Cancel deletes the
     // destination; Stop leaves the first block.
     [Theory]

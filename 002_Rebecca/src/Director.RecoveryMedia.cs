@@ -294,7 +294,7 @@ namespace Rebecca
         private static E_REPORT CreateRecoveryDisk(BackgroundWorker worker, int nthPiece, RecoveryMediaRequirement requirement, string driveLetter, string tempDir)
         {
             // The dat file is the one MediaCount wrote for this media type.
-            string datPathName = (requirement.MediaType == RecoveryMediaRequirement.MEDIA_TYPE.DVD_DL) ? RecoveryMediaRequirement.DatDVD_DL : RecoveryMediaRequirement.DatDVD;
+            string datPathName = requirement.DatName;
             // The dat's sources are written without their drive ("\preload\install.swm").
             string sourceRoot = RecoveryPartitionManager.DataRootPath.TrimEnd('\\');
 

@@ -100,38 +100,49 @@ namespace Rebecca
 				return;
 			}
 
-            using (StreamWriter logFile = File.AppendText(FilePathName))
+            try
             {
-                try
+                using (StreamWriter logFile = File.AppendText(FilePathName))
                 {
-                    while (pendingLog.Count > 0)
+                    try
                     {
-                        string tmp = string.Format("[{0:G}] {1}", DateTime.Now, pendingLog[0]);
-                        logFile.WriteLine(tmp);
-                        pendingLog.RemoveAt(0);
-                    }
+                        while (pendingLog.Count > 0)
+                        {
+                            string tmp = string.Format("[{0:G}] {1}", DateTime.Now, pendingLog[0]);
+                            logFile.WriteLine(tmp);
+                            pendingLog.RemoveAt(0);
+                        }
 
-                    StackTrace stackTrace = new StackTrace();        // get call stack
-                    StackFrame stackFrame = stackTrace.GetFrame(1);  // get calling method name
+                        StackTrace stackTrace = new StackTrace();        // get call stack
+                        StackFrame stackFrame = stackTrace.GetFrame(1);  // get calling method name
                     
-                    MethodBase method = stackFrame.GetMethod();
-                    string className = method.ReflectedType.Name;
+                        MethodBase method = stackFrame.GetMethod();
+                        string className = method.ReflectedType.Name;
 
-                    string value = string.Format("[{0:G}][{1}][{2}] {3}", DateTime.Now, className, method.Name, msg);
-                    logFile.WriteLine(value);
-                }
-                catch (Exception ex)
-                {
-                    string err = string.Format("[Exception] LogMsg - {0}", ex.Message);
-                    pendingLog.Add(err);
-                }
-                finally
-                {
-                    logFile.Close();
+                        string value = string.Format("[{0:G}][{1}][{2}] {3}", DateTime.Now, className, method.Name, msg);
+                        logFile.WriteLine(value);
+                    }
+                    catch (Exception ex)
+                    {
+                        string err = string.Format("[Exception] LogMsg - {0}", ex.Message);
+                        pendingLog.Add(err);
+                    }
+                    finally
+                    {
+                        logFile.Close();
+                    }
                 }
             }
-
-            mutex.ReleaseMutex();
+            catch (Exception ex)
+            {
+                // The log file could not be opened: the error is kept for the next line that can
+                // be written.
+                pendingLog.Add(string.Format("[Exception] LogMsg - {0}", ex.Message));
+            }
+            finally
+            {
+                mutex.ReleaseMutex();
+            }
         }
     }
 }

@@ -135,7 +135,8 @@ namespace Rebecca.Controls
 
         private void worker_InstallCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            int exitCode = (int)e.Result;
+            // A worker that threw has no result: the item shows the warning icon.
+            int exitCode = (e.Error == null) ? (int)e.Result : -1;
             this._loadingAni.StopAnimaiton();
             this._loadingAni.Visibility = Visibility.Hidden;
             switch (exitCode)

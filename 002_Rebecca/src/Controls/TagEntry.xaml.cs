@@ -60,6 +60,7 @@ namespace Rebecca.Controls
 				|| lang == "zh-tz")
 			{
 				FontFamily ff = new FontFamily("Microsoft JhengHei");
+				this.FontFamily = ff;
 			}
 
 			// active status

@@ -38,18 +38,22 @@ namespace Rebecca.Managers
 				startInfo.UseShellExecute = false;
 
 				// repalce variable - 20150710
+				// Each %NAME% is replaced where it stands and the search goes on after its value, so a
+				// value holding a percent sign is not read again; an unpaired percent sign stays.
 				bool FoundEnvVar = false;
+				int searchFrom = 0;
 				do
 				{
 					FoundEnvVar = false;
-					int idx1 = startInfo.Arguments.IndexOf("%");
-					if (idx1 != -1)
+					int idx1 = startInfo.Arguments.IndexOf("%", searchFrom);
+					int idx2 = (idx1 != -1) ? startInfo.Arguments.IndexOf("%", idx1 + 1) : -1;
+					if (idx2 != -1)
 					{
-						int idx2 = startInfo.Arguments.IndexOf("%", idx1 + 1);
 						string EnvVar = startInfo.Arguments.Substring(idx1, (idx2 - idx1) + 1);
 						string EnvVarValue = EnvVar.Substring(1, EnvVar.Length - 2);
-						string newValue = Environment.GetEnvironmentVariable(EnvVarValue);
-						startInfo.Arguments = startInfo.Arguments.Replace(EnvVar, newValue);
+						string newValue = Environment.GetEnvironmentVariable(EnvVarValue) ?? "";
+						startInfo.Arguments = startInfo.Arguments.Remove(idx1, EnvVar.Length).Insert(idx1, newValue);
+						searchFrom = idx1 + newValue.Length;
 						FoundEnvVar = true;
 					}
 				} while (FoundEnvVar);
@@ -115,16 +119,29 @@ namespace Rebecca.Managers
 									continue;
 								}
 
+								// Processes sharing a name are the counter instances "name", "name#1", ...; the
+								// one whose "ID Process" is p.Id is the instance of p.
 								Process[] p1 = Process.GetProcessesByName(p.ProcessName);
-								if (p1.Length > 0)
+								for (int n = 0; n < p1.Length && !IsChildAlive; n++)
 								{
-									PerformanceCounter p2 = new PerformanceCounter("Process", "Creating Process Id", p.ProcessName);
-									if ((int)p2.RawValue == PID)
+									string instance = (n == 0) ? p.ProcessName : string.Format("{0}#{1}", p.ProcessName, n);
+									using (PerformanceCounter id = new PerformanceCounter("Process", "ID Process", instance))
+									using (PerformanceCounter p2 = new PerformanceCounter("Process", "Creating Process Id", instance))
 									{
-										IsChildAlive = true;
-										LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("    Child process is running - PID {0}  Name: {1}", p.Id, p.ProcessName));
-										break;
+										if ((int)id.RawValue == p.Id && (int)p2.RawValue == PID)
+										{
+											IsChildAlive = true;
+											LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("    Child process is running - PID {0}  Name: {1}", p.Id, p.ProcessName));
+										}
 									}
+								}
+								foreach (Process same in p1)
+								{
+									same.Dispose();
+								}
+								if (IsChildAlive)
+								{
+									break;
 								}
 							}
 							catch (Exception e)
@@ -132,6 +149,10 @@ namespace Rebecca.Managers
 								string fname = string.Format("CommandManager.Worker_InstallSoftware");
 								LogManager.LogException(fname, e);
 							}
+						}
+						foreach (Process p in ps)
+						{
+							p.Dispose();
 						}
 					} while (IsChildAlive);
 				}
@@ -173,6 +194,7 @@ namespace Rebecca.Managers
 					RetValue = process.ExitCode;
 				}
 
+				process.Dispose();
 				process = null;
 				startInfo = null;
 			}

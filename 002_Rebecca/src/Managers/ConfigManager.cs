@@ -54,7 +54,7 @@ namespace Rebecca.Managers
 						RegSubKey = RegSubKey_x64;
 					}
 
-					RegistryKey rk1 = Registry.LocalMachine.OpenSubKey(RegSubKey, true);
+					RegistryKey rk1 = Registry.LocalMachine.OpenSubKey(RegSubKey, false);
 					if (rk1 != null)
 					{
 						object Obj = null;
@@ -65,6 +65,7 @@ namespace Rebecca.Managers
 						{
 							Value = Obj.ToString();
 						}
+						rk1.Close();
 					}
 
 					return Value;

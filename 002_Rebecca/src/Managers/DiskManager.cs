@@ -430,7 +430,8 @@ namespace Rebecca.Managers
 
                         LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, line);
 
-                        string strNumber = Regex.Replace(line, @"\D", "");
+                        // Only the progress lines ("  10 percent completed") start with a number.
+                        string strNumber = Regex.Match(line, @"^\s*(\d+)\s").Groups[1].Value;
 
                         int percentage;
                         if (int.TryParse(strNumber, out percentage))
@@ -446,6 +447,7 @@ namespace Rebecca.Managers
                         prevLine = line;
                     }
 
+                    process.WaitForExit();
                     int exitCode = process.ExitCode;
                     process.Close();
 
@@ -496,7 +498,7 @@ namespace Rebecca.Managers
                     StreamWriter sw = new StreamWriter(File.Open(tempScript, FileMode.OpenOrCreate));
 
                     sw.WriteLine(string.Format("Sel Vol {0}", DriveLetter));
-                    sw.WriteLine(string.Format("Assign"));
+                    sw.WriteLine(string.Format("Remove"));
 
                     sw.Close();
                 }
@@ -588,10 +590,16 @@ namespace Rebecca.Managers
                     ;
                 }
 
+                process.WaitForExit();
                 int exitCode = process.ExitCode;
+                process.Close();
 
                 LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("    Update complete"));
                 LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("      ExitCode = {0}", exitCode));
+                if (exitCode != 0)
+                {
+                    return false;
+                }
             }
             catch (Exception e)
             {
@@ -625,7 +633,7 @@ namespace Rebecca.Managers
                 LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("    MediaType = {0}", mediaType));
             }
 
-            return true;
+            return diskCapacity != -1;
         }
 
         public static bool GetPartitionCounts(string targetDriveLetter, out int partCounts)
@@ -665,7 +673,7 @@ namespace Rebecca.Managers
                     string deviceID = diskPart.DeviceID;
                     string diskType = diskPart.Type;
 
-                    string diskSection = string.Format(@"Disk #{0}", diskID);
+                    string diskSection = string.Format(@"Disk #{0},", diskID);
                     if (deviceID.IndexOf(diskSection, StringComparison.OrdinalIgnoreCase) < 0)
                     {
                         // Fail to find matched disk
@@ -733,7 +741,7 @@ namespace Rebecca.Managers
                 {
                     string deviceID = diskPart.DeviceID;
                     string diskType = diskPart.Type;
-                    if (diskType.IndexOf("Extended w/Extended Int 13", StringComparison.OrdinalIgnoreCase) >= 0)
+                    if (deviceID.StartsWith(string.Format("Disk #{0},", diskID)) && diskType.IndexOf("Extended w/Extended Int 13", StringComparison.OrdinalIgnoreCase) >= 0)
                     {
                         // EBR and re-scan drive letter will probabaly cause this problem.
                         // Solution: Using diskpart.exe to find disk information

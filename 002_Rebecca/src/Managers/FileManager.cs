@@ -13,13 +13,15 @@ namespace Rebecca.Managers
             try
             {
                 DirectoryInfo directory = new DirectoryInfo(root);
-                if (directory.Attributes == FileAttributes.System)
+                if ((directory.Attributes & FileAttributes.System) == FileAttributes.System)
                 {
                     LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("GetDirectoryFileSize::Skip System Dir {0}", root));
+                    return 0;
                 }
-                if (directory.Attributes == FileAttributes.Temporary)
+                if ((directory.Attributes & FileAttributes.Temporary) == FileAttributes.Temporary)
                 {
                     LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("GetDirectoryFileSize::Skip Temporary Dir {0}", root));
+                    return 0;
                 }
                 if (directory.Exists == true)
                 {
@@ -27,11 +29,11 @@ namespace Rebecca.Managers
                     FileInfo[] FileList = directory.GetFiles();
                     foreach (FileInfo file in FileList)
                     {
-                        if (file.Attributes == FileAttributes.System)
+                        if ((file.Attributes & FileAttributes.System) == FileAttributes.System)
                         {
                             LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("GetDirectoryFileSize::Skip System File {0}", file.FullName));
                         }
-                        else if (file.Attributes == FileAttributes.Temporary)
+                        else if ((file.Attributes & FileAttributes.Temporary) == FileAttributes.Temporary)
                         {
                             LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("GetDirectoryFileSize::Skip Temporary File {0}", file.FullName));
                         }
@@ -182,6 +184,7 @@ namespace Rebecca.Managers
                 catch(System.Exception ex)
                 {
 					LogManager.LogException("FileManager.Worker_CopyFiles", ex);
+					return false;
 				}
             }
             LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, "--- end ---");
@@ -221,7 +224,10 @@ namespace Rebecca.Managers
 
             bool success = CopyFileWrapper.CopyFile(worker, sourceFile, destFile, CopyFileOptions.None, Callback, null, totalSize, transferredFileSize);
 
-            destFile.Attributes = FileAttributes.ReadOnly | FileAttributes.Hidden;
+            if (success)
+            {
+                destFile.Attributes = FileAttributes.ReadOnly | FileAttributes.Hidden;
+            }
 
             return success;
         }

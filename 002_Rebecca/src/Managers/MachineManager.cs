@@ -79,6 +79,8 @@ namespace Rebecca.Managers
             {
                 tmp = computerSystem["Model"].ToString();
             }
+            moCollection.Dispose();
+            moSearcher.Dispose();
 
             tmp = tmp.Trim().ToUpper();
 
@@ -123,6 +125,8 @@ namespace Rebecca.Managers
             {
                 tmp = computerSystem["Manufacturer"].ToString();
             }
+            moCollection.Dispose();
+            moSearcher.Dispose();
 
             if (tmp.Trim().Equals("MellaDor") || tmp.Trim().Equals("HP"))
             {
@@ -322,7 +326,7 @@ namespace Rebecca.Managers
             {
                 string edition = "";
                 string subkeyName = @"SOFTWARE\Microsoft\Windows NT\CurrentVersion";
-                RegistryKey subkey = Registry.LocalMachine.OpenSubKey(subkeyName, true);
+                RegistryKey subkey = Registry.LocalMachine.OpenSubKey(subkeyName, false);
                 if (subkey != null)
                 {
                     object val = null;
@@ -331,6 +335,7 @@ namespace Rebecca.Managers
                     {
                         edition = val.ToString();
                     }
+                    subkey.Close();
                 }
 
                 return edition;

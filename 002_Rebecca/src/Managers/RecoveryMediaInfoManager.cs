@@ -101,6 +101,7 @@ namespace Rebecca.Managers
                         sb.AppendFormat("{0}\r\n", tL);
                     }
                 }
+                execProcess.WaitForExit();
                 int errorCode = execProcess.ExitCode;
                 execProcess.Close();
 
@@ -350,6 +351,8 @@ namespace Rebecca.Managers
                 {
                     string caption = String.Format("RecoveryMediaInfoManager.GenerateMD5");
                     LogManager.LogException(caption, ex);
+                    // No key from data that could not be read whole.
+                    return returnString;
                 }
                 finally
                 {
@@ -462,6 +465,8 @@ namespace Rebecca.Managers
                 {
                     string caption = String.Format("RecoveryMediaInfoManager.GenerateMD5");
                     LogManager.LogException(caption, ex);
+                    // No key from data that could not be read whole.
+                    return returnString;
                 }
                 finally
                 {

@@ -323,6 +323,7 @@ namespace Rebecca.Managers
 
             // set writer
             System.IO.BinaryWriter binWriter = new System.IO.BinaryWriter(System.IO.File.Open(outputPathName, System.IO.FileMode.CreateNew));
+            System.IO.BinaryReader binReader = null;
 
             try
             {
@@ -334,7 +335,7 @@ namespace Rebecca.Managers
                 while (System.IO.File.Exists(sourceFileName))
                 {
                     // set reader
-                    System.IO.BinaryReader binReader = new System.IO.BinaryReader(System.IO.File.Open(sourceFileName, System.IO.FileMode.Open));
+                    binReader = new System.IO.BinaryReader(System.IO.File.Open(sourceFileName, System.IO.FileMode.Open));
 
                     // until source file end
                     while (binReader.BaseStream.Position < binReader.BaseStream.Length)
@@ -375,7 +376,11 @@ namespace Rebecca.Managers
             }
             finally
             {
-                // close writer
+                // close the reader of a piece that failed, and the writer
+                if (binReader != null)
+                {
+                    binReader.Close();
+                }
                 binWriter.Close();
             }
 

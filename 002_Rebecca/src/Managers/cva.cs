@@ -983,8 +983,8 @@ namespace Rebecca.Managers
                         }  
                         #endregion
                         #endregion
+                        Result.Add(inst);
                     }
-                    Result.Add(inst);  
                 } //foreach (FileInfo fi in fileArray)
 
                 if (cvaCount == 0)

@@ -845,7 +845,7 @@ namespace Rebecca.Pages
 
             if (progress.HasError)
             {
-
+                _mutex.ReleaseMutex();
                 return;
             }
 

@@ -91,7 +91,9 @@ namespace Rebecca.Pages
             this._LoadingAni.StopAnimaiton();
             this._HomeButton.IsEnabled = true;
 
-            _Para01.Text = TranslationManager.GetString(311);
+            // The worker's result is true only when the partition was removed.
+            bool removed = (e.Error == null) && (e.Result is bool) && (bool)e.Result;
+            _Para01.Text = TranslationManager.GetString(removed ? 311 : 313);
 
             _Para02.Visibility = Visibility.Visible;
             _continueButton.Visibility = Visibility.Visible;

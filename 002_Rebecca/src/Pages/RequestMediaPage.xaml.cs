@@ -54,8 +54,7 @@ namespace Rebecca.Pages
         List<RecoveryMediaRequirement>          _MediaRequirementList = null;
         /// <summary>
         /// Recreated each time the page starts waiting for media, and set to null once media is
-        /// accepted. MediaArriveEvent calls StopAnimaiton on it, so a wait must be running when
-        /// media arrives.
+        /// accepted. MediaArriveEvent calls StopAnimaiton on it when a wait is running.
         /// </summary>
         LoadingAni1c14                          _LoadingAni = null;
         /// <summary>
@@ -194,8 +193,9 @@ namespace Rebecca.Pages
             updateSupportedMedia(SupportedList);
 
             // updateSupportedMedia has already replaced every panel item, so the highlighted
-            // control is no longer shown. The confirm controls are hidden and the waiting
-            // animation is recreated and started, putting the page back into its waiting state.
+            // control is no longer shown. The selection is cleared, the confirm controls are hidden
+            // and the waiting animation is recreated and started, putting the page back into its
+            // waiting state.
             if (_HighlightedItem != null)
             {
                 _YesButton.Visibility = Visibility.Hidden;
@@ -203,6 +203,7 @@ namespace Rebecca.Pages
                 _FormatText.Visibility = Visibility.Hidden;
                 _RemovableMediaModelName.Visibility = Visibility.Hidden;
                 _HighlightedItem.Unhighlight();
+                _HighlightedItem = null;
 
                 _LoadingAniHolder.Visibility = Visibility.Visible;
                 this._LoadingAni = new LoadingAni1c14();
@@ -245,6 +246,7 @@ namespace Rebecca.Pages
                 _FormatText.Visibility = Visibility.Hidden;
                 _RemovableMediaModelName.Visibility = Visibility.Hidden;
                 _HighlightedItem.Unhighlight();
+                _HighlightedItem = null;
 
                 _LoadingAniHolder.Visibility = Visibility.Visible;
                 this._LoadingAni = new LoadingAni1c14();
@@ -392,8 +394,7 @@ namespace Rebecca.Pages
                     if (SupportedWritableList.Contains(BurnLibrary.Info.PROFILE_TYPE.DVD_MINUS_R_DL_SEQUENTIAL) ||
                         SupportedWritableList.Contains(BurnLibrary.Info.PROFILE_TYPE.DVD_MINUS_R_DL_JUMP) ||
                         SupportedWritableList.Contains(BurnLibrary.Info.PROFILE_TYPE.DVD_PLUS_R_DL) ||
-                        SupportedWritableList.Contains(BurnLibrary.Info.PROFILE_TYPE.DVD_PLUS_RW_DL) ||
-                        SupportedWritableList.Contains(BurnLibrary.Info.PROFILE_TYPE.DVD_MINUS_RW_SEQUENTIAL))
+                        SupportedWritableList.Contains(BurnLibrary.Info.PROFILE_TYPE.DVD_PLUS_RW_DL))
                         {
                         return true;
                         }
@@ -628,8 +629,8 @@ namespace Rebecca.Pages
             try
             {
                 // Highlights the first panel item of the chosen type. A dimmed USB item still
-                // matches. If no item has the type, _HighlightedItem stays null, but the confirm
-                // controls below are still shown.
+                // matches. If no item has the type, nothing can be confirmed: the drive's labels
+                // are hidden again and the page keeps waiting.
                 for (int i = 0; i < _panel.Children.Count; i++)
                 {
                     UCRDMediaTypeItem ucItem = null;
@@ -645,11 +646,19 @@ namespace Rebecca.Pages
                     } //if
 
                 }   //for
+                if (_HighlightedItem == null)
+                {
+                    LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("\tNo panel item for mediaType = {0}", mediaType));
+                    _FormatText.Visibility = Visibility.Hidden;
+                    _RemovableMediaModelName.Visibility = Visibility.Hidden;
+                    return;
+                }
 
-
-                // If _LoadingAni is null here, the exception is caught and logged, and the rest of
-                // this block is skipped, leaving bMediaArribed false.
-                _LoadingAni.StopAnimaiton();
+                // _LoadingAni is null when media arrives before the page was loaded.
+                if (_LoadingAni != null)
+                {
+                    _LoadingAni.StopAnimaiton();
+                }
 
                 _LoadingAniHolder.Visibility = Visibility.Hidden;
 
@@ -803,15 +812,19 @@ namespace Rebecca.Pages
                 foreach (ManagementObject b in collection)
                 {
                     q = @"ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + EscapeWql(Convert.ToString(b["DeviceID"])) + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition";
-                    searcher = new ManagementObjectSearcher(q);
-                    ManagementObjectCollection collection2 = searcher.Get();
+                    ManagementObjectSearcher searcher2 = new ManagementObjectSearcher(q);
+                    ManagementObjectCollection collection2 = searcher2.Get();
 
                     foreach (ManagementObject c in collection2)
                     {
                         deviceId = c["DeviceID"].ToString();
                     }
+                    collection2.Dispose();
+                    searcher2.Dispose();
 
                 }
+                collection.Dispose();
+                searcher.Dispose();
                 Console.WriteLine(deviceId);
 
 
@@ -820,13 +833,16 @@ namespace Rebecca.Pages
 
                 // Every Win32_DiskDrive is enumerated and compared by DeviceID. If deviceId is
                 // still empty, no drive matches and ModelName stays empty.
-                foreach (ManagementObject queryObj in searcher1.Get())
+                ManagementObjectCollection collection1 = searcher1.Get();
+                foreach (ManagementObject queryObj in collection1)
                 {
                     if (deviceId == queryObj["DeviceID"].ToString())
                     {
                         ModelName = queryObj["Model"].ToString();
                     }
                 }
+                collection1.Dispose();
+                searcher1.Dispose();
 
             }
             catch (ManagementException e)

@@ -23,6 +23,26 @@ namespace Rebecca.Units
             }
         }
 
+        /// <summary>
+        /// The dat file MediaCount writes for this media type, one per type, as each type's
+        /// capacity gives its own plan: dvd.bin, dvd-dl.bin, bd.bin, cd.bin.
+        /// </summary>
+        public string DatName
+        {
+            get
+            {
+                switch (MediaType)
+                {
+                    case MEDIA_TYPE.DVD:
+                        return DatDVD;
+                    case MEDIA_TYPE.DVD_DL:
+                        return DatDVD_DL;
+                    default:
+                        return AppDomain.CurrentDomain.BaseDirectory + MediaType.ToString().ToLower() + ".bin";
+                }
+            }
+        }
+
         public MEDIA_TYPE MediaType { get; private set; }
 
         public RecoveryMediaRequirement(MEDIA_TYPE mediaType)
@@ -44,11 +64,10 @@ namespace Rebecca.Units
                         case MEDIA_TYPE.DVD_DL:
                         case MEDIA_TYPE.BD:
                             {
-                                string datname = DatDVD;
+                                string datname = DatName;
 
                                 if (MediaType == MEDIA_TYPE.DVD_DL) {
                                     LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("DVD_DL"));
-                                    datname = DatDVD_DL;
                                 }
 
 
@@ -106,7 +125,7 @@ namespace Rebecca.Units
                                 long comparativeSize = 0;
                                 List<FilePairing> swmfiles = new List<FilePairing>();
                                 int index = 1;
-                                string windowsinstall = System.IO.Path.GetDirectoryName(RecoveryPartitionManager.BaseWimPathName);
+                                string windowsinstall = (RecoveryPartitionManager.BaseWimPathName == "") ? "" : System.IO.Path.GetDirectoryName(RecoveryPartitionManager.BaseWimPathName);
                                 string instamgeFileName = @"\install.swm";
                                 string windowsinstallFile = (String.Format("{0}{1}", windowsinstall, instamgeFileName));
                                 while (File.Exists(windowsinstallFile))
@@ -183,8 +202,10 @@ namespace Rebecca.Units
                                 #region Splitting disk n has (n-1, n+1) two dependencies
                                 // Step 1 try to fill in part or all
                                 // Handle swm file
+                                // Disc 1 is planned even without split image files, as it carries the
+                                // first disc's files.
                                 long size = 0;
-                                while (swmfiles.Count > 0)
+                                while (swmfiles.Count > 0 || cnt == 0)
                                 {
                                     int i = 0;
                                     string key = "";
@@ -192,7 +213,7 @@ namespace Rebecca.Units
                                     List<FilePairing> singleMediaDependencyFiles = new List<FilePairing>();
                                     cnt++;
                                     size = 0;
-                                    do
+                                    while (i < swmfiles.Count)
                                     {
                                         FilePairing file = swmfiles[i];
                                         if (cnt == 1)
@@ -203,7 +224,9 @@ namespace Rebecca.Units
                                         {
                                             comparativeSize = UnitConvert.ByteToMB(size + file.Length);//當@disk>1其餘disk使用最普通運算
                                         }
-                                        if (comparativeSize < PieceSize)
+                                        // A file larger than a whole disc goes alone on a disc after the
+                                        // first, else it would never be placed.
+                                        if (comparativeSize < PieceSize || (cnt > 1 && singleMediaDependencyFiles.Count == 0))
                                         {
                                             size = size + file.Length;
                                             key += System.IO.Path.GetFileName(file.SourcePathName);
@@ -214,7 +237,7 @@ namespace Rebecca.Units
                                         {
                                             i++;
                                         }
-                                    } while (i < swmfiles.Count);
+                                    }
                                     if (cnt == 1)
                                     {
                                         singleMediaDependencyFiles.AddRange(firstDiskFilesPairing);// 這邊要加上第一顆disc的檔案 
