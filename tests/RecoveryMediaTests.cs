@@ -207,9 +207,9 @@ public class RecoveryMediaTests : IDisposable
         switch (branch)
         {
             case "boot sector":
-                // The USB flash drive's last step fails when the boot-sector tool does, and only then;
-                // the tool closes its output before it exits.
-                // Put where the program looks: the base folder and "Tools\<bits>\BOOTSECT.EXE", joined as it joins them.
+                // The USB flash drive's last step fails when the boot-sector tool does, and only then.
+                // The tool, which closes its output before it exits, lies where the program looks:
+                // the base folder and "Tools\<bits>\BOOTSECT.EXE", joined as the program joins them.
                 string tool = AppDomain.CurrentDomain.BaseDirectory + Path.Combine("Tools", MachineManager.OSBit.ToString(), "BOOTSECT.EXE");
                 Directory.CreateDirectory(Path.GetDirectoryName(tool));
                 try
