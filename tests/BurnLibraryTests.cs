@@ -93,6 +93,12 @@ public class BurnLibraryTests : IDisposable
         var reports = new List<ProgressChangedEventArgs>();
 
         Assert.Equal((int)ERROR_STATUS.DISC_NOT_INSERTED, BurnManager.BurnDisc(new BackgroundWorker(), "F", files, "RECOVERY"));
+        // An entry whose source is missing has no target: the list is refused and the disc stays blank.
+        var withMissing = new List<FilePairing>(files) { new FilePairing(Path.Combine(_dir, "nope.txt"), @"
+ope.txt") };
+        Assert.Equal(unchecked((int)0x80070002), BurnManager.BurnDisc(RecordingWorker(reports), "E", withMissing, "MISSING"));
+        Assert.Empty(reports);
+        Assert.False(File.Exists(Path.Combine(_dir, "E.iso")));
         int ret = BurnManager.BurnDisc(RecordingWorker(reports), "E", files, "RECOVERY");
 
         // Under Mono DiscFormat2Data.WriteDisc ends, after a successful Write, in its finally's

@@ -35,7 +35,8 @@ namespace BurnLibrary.Manager
         /// <param name="driveLetter">Drive of the recorder, e.g. "E", "E:" or "E:\"</param>
         /// <param name="files">Source on disk and target path on the disc ("\dir\file", a drive
         /// root in front is dropped); an entry whose source is a folder, or that has no source,
-        /// makes a folder.</param>
+        /// makes a folder; an entry without target (its FilePairing failed) fails the whole
+        /// call with the file-not-found HRESULT before anything is written.</param>
         /// <param name="volumeName">Label of the disc</param>
         /// <returns>0: Success
         /// others: Fail (DRIVE_LETTER_INVALID, RECORDER_NOT_FOUND, DISC_NOT_INSERTED or an HRESULT)</returns>
@@ -137,13 +138,13 @@ namespace BurnLibrary.Manager
             HashSet<string> folders = new HashSet<string>(StringComparer.OrdinalIgnoreCase);
             foreach (FilePairing file in files)
             {
-                // A FilePairing whose constructor failed has no target.
+                // A FilePairing whose constructor failed (e.g. its source is missing) has no
+                // target: the whole list is refused, so nothing is written.
                 if (string.IsNullOrEmpty(file.TargetPathName))
                 {
-                    LogWriter.WriteLog(string.Format("{0} - Skip an entry without target. (Source: {1})",
-                                                     FUNCTION_NAME,
-                                                     file.SourcePathName));
-                    continue;
+                    throw new FileNotFoundException(string.Format("{0} - An entry without target. (Source: {1})",
+                                                                  FUNCTION_NAME,
+                                                                  file.SourcePathName));
                 }
 
                 string path = GetImagePath(file.TargetPathName);
