@@ -10,6 +10,7 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using BurnLibrary;
 using BurnLibrary.Info;
 using BurnLibrary.Manager;
 
@@ -21,7 +22,7 @@ namespace ListRecorders
         {
             List<RecorderInfo> recorders;
             int ret = RecorderManager.GetRecorderInfoList(out recorders);
-            if (ret != 0)
+            if (ret != (int)ERROR_STATUS.SUCCESS)
             {
                 return Fail("GetRecorderInfoList", ret);
             }
@@ -42,7 +43,7 @@ namespace ListRecorders
             {
                 bool isDiscInserted;
                 ret = RecorderManager.IsDiscInserted(args[0], out isDiscInserted);
-                if (ret != 0)
+                if (ret != (int)ERROR_STATUS.SUCCESS)
                 {
                     return Fail("IsDiscInserted", ret);
                 }

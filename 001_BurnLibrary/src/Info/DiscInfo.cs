@@ -312,7 +312,7 @@ namespace BurnLibrary.Info
         /// </summary>
         public static long GetFileSizeOnDisc(long fileSize)
         {
-            return (long)Math.Ceiling((fileSize * 1d) / (double)BurnLibrary.Info.DiscInfo.SECTOR_SIZE) * BurnLibrary.Info.DiscInfo.SECTOR_SIZE;
+            return (long)Math.Ceiling((double)fileSize / SECTOR_SIZE) * SECTOR_SIZE;
         }
     }
 }

@@ -44,9 +44,9 @@ namespace BurnLibrary.Info
                 SourcePathName = source;
                 TargetPathName = target;
 
-                FileAttributes unchangedAttribute = FileAttributes.ReadOnly | FileAttributes.Archive;
-                unchangedAttribute |= FileAttributes.Hidden;
-                Attribute = DropFileAttribute(attribute, unchangedAttribute);  //儲存在ISO裡面的Attribute，去除原本有、但是容易導致異常的Attribute
+                FileAttributes dropAttribute = FileAttributes.ReadOnly | FileAttributes.Archive;
+                dropAttribute |= FileAttributes.Hidden;
+                Attribute = DropFileAttribute(attribute, dropAttribute);  //儲存在ISO裡面的Attribute，去除原本有、但是容易導致異常的Attribute
 
                 Length = length;
             }
@@ -83,17 +83,17 @@ namespace BurnLibrary.Info
                 SourcePathName = source;
                 TargetPathName = target;
 
-                FileAttributes unchangedAttribute = FileAttributes.ReadOnly | FileAttributes.Archive;
+                FileAttributes dropAttribute = FileAttributes.ReadOnly | FileAttributes.Archive;
                 // Hidden is removed only for entries directly under the image root: for
                 // "\\setup.exe" the directory name is "\\", while for "\\sub\\a.txt" it is
                 // "\\sub", so Hidden is kept there.
                 if (Path.GetDirectoryName(TargetPathName) == "\\")
                 {
-                    unchangedAttribute |= FileAttributes.Hidden;
+                    dropAttribute |= FileAttributes.Hidden;
                 }
                 // Attributes are taken from the source file or folder on disk, not from the
                 // caller.
-                Attribute = DropFileAttribute(info.Attributes, unchangedAttribute);  //儲存在ISO裡面的Attribute，去除原本有、但是容易導致異常的Attribute
+                Attribute = DropFileAttribute(info.Attributes, dropAttribute);  //儲存在ISO裡面的Attribute，去除原本有、但是容易導致異常的Attribute
 
                 Length = length;
             }
@@ -119,12 +119,12 @@ namespace BurnLibrary.Info
                 SourcePathName = "";
                 TargetPathName = target;
 
-                FileAttributes unchangedAttribute = FileAttributes.ReadOnly | FileAttributes.Archive;
+                FileAttributes dropAttribute = FileAttributes.ReadOnly | FileAttributes.Archive;
                 if (Path.GetDirectoryName(TargetPathName) == "\\")
                 {
-                    unchangedAttribute |= FileAttributes.Hidden;
+                    dropAttribute |= FileAttributes.Hidden;
                 }
-                Attribute = DropFileAttribute(attribute, unchangedAttribute);  //儲存在ISO裡面的Attribute，去除原本有、但是容易導致異常的Attribute
+                Attribute = DropFileAttribute(attribute, dropAttribute);  //儲存在ISO裡面的Attribute，去除原本有、但是容易導致異常的Attribute
 
                 Length = length;
             }
@@ -161,11 +161,9 @@ namespace BurnLibrary.Info
         /// <param name="fileAttribute"></param>
         public static FileAttributes DropFileAttribute(FileAttributes fileAttribute, FileAttributes dropAttribute)
         {
-            // Starts as zero and is overwritten by the masking on the next line.
-            FileAttributes newAttribute = new FileAttributes();
             // Clears every bit in dropAttribute: for example, ReadOnly|Hidden|System with
             // ReadOnly, Archive and Hidden dropped leaves System.
-            newAttribute = fileAttribute & (~dropAttribute);
+            FileAttributes newAttribute = fileAttribute & (~dropAttribute);
             // An empty result becomes Normal, so a file that had only ReadOnly and Archive is
             // recorded as Normal instead of having no attributes.
             if (newAttribute == 0)

@@ -39,8 +39,7 @@ namespace BurnLibrary.Manager
             {
                 // Passed by reference, so the value used from here on is whatever
                 // IsDriveLetterValid leaves in it.
-                bool isDriveLetterValid = RecorderInfo.IsDriveLetterValid(ref driveLetter);
-                if (isDriveLetterValid == false)
+                if (RecorderInfo.IsDriveLetterValid(ref driveLetter) == false)
                 {
                     // Caught below, logged, and returned to the caller as an HRESULT.
                     throw new Exception("Drive letter is invalid.");
@@ -106,7 +105,7 @@ namespace BurnLibrary.Manager
                 {
                     // Cast to long before multiplying so the product is computed in 64 bits; for
                     // example, 1,000 sectors give 2,048,000 bytes.
-                    capacity = (long)(burner.TotalSectorsOnMedia) * (long)DiscInfo.SECTOR_SIZE;
+                    capacity = (long)burner.TotalSectorsOnMedia * DiscInfo.SECTOR_SIZE;
                 }
 
                 discInfo = new DiscInfo((DISC_TYPE)burner.CurrentPhysicalMediaType,

@@ -176,10 +176,7 @@ namespace BurnLibrary.Worker
                     return;
                 }
 
-                if (dataProgress == null)
-                {
-                    dataProgress = new BurnStatus();
-                }
+                dataProgress = new BurnStatus();
                 dataProgress.task = BURN_MEDIA_TASK.WRITING;
                 dataProgress.currentAction = (BURN_ACTION)progress.CurrentAction;
 
@@ -204,13 +201,6 @@ namespace BurnLibrary.Worker
             catch (Exception ex)
             {
                 LogWriter.WriteLog(FUNCTION_NAME, ex);
-            }
-            finally
-            {
-                if (dataProgress != null)
-                {
-                    dataProgress = null;
-                }
             }
         }
 
