@@ -191,7 +191,7 @@ namespace Rebecca
             ReportStage(worker, PROGRESS_STAGE.CREATE_ACTIVE_PARTITION, 100);
 
             List<FilePairing> files = RecoveryPartitionManager.GetImageCopyList(driveLetter, false);
-            string factoryRelativePath = RecoveryPartitionManager.FactoryPathPathRoot.Substring(RecoveryPartitionManager.DataRootPath.Length);
+            string factoryRelativePath = RecoveryPartitionManager.FactoryUpdatePathRoot.Substring(RecoveryPartitionManager.DataRootPath.Length);
             files.AddRange(RecoveryPartitionManager.GetFactoryUpdateFileList(string.Format(@"{0}:\{1}", driveLetter, factoryRelativePath)));
 
             E_REPORT report = CopyAndVerifyFiles(worker, files);

@@ -75,8 +75,8 @@ namespace Rebecca
                         entry.VendorVer = r.VendorVer;
                         entry.Description = r.Description;
                         entry.SwType = ToSoftwareType(r.SWType);
-                        entry.SilentInstallExe = r.SlientInstallExe;
-                        entry.SilentInstallPara = r.SlientInstallPara;
+                        entry.SilentInstallExe = r.SilentInstallExe;
+                        entry.SilentInstallPara = r.SilentInstallPara;
                         entry.MonitorChildProc = r.MonitorChildProc;
                         entry.IgnorePNameList = r.IgnoreProcNameList;
                         entry.PassCodeList = r.PassCodeList;

@@ -77,14 +77,14 @@ namespace Rebecca
                        && File.Exists(ConfigManager.Diskpart.ExePath);
         }
 
-        public static void Worker_IsGetAssistanceEnbaled(object sender, DoWorkEventArgs e)
+        public static void Worker_IsGetAssistanceEnabled(object sender, DoWorkEventArgs e)
         {
-            e.Result = MachineManager.IsHPSuportAssistanceExisting;
+            e.Result = MachineManager.IsHPSupportAssistanceExisting;
         }
 
         public static void Worker_IsGetAssistanceShowing(object sender, DoWorkEventArgs e)
         {
-            e.Result = MachineManager.IsHPSuportAssistanceExisting;
+            e.Result = MachineManager.IsHPSupportAssistanceExisting;
         }
 
         public static void Worker_IsContactInfoEnabled(object sender, DoWorkEventArgs e)
@@ -143,7 +143,7 @@ namespace Rebecca
             e.Result = RunProgram(ConfigManager.MicrosoftSystemRefresh.ExePath, ConfigManager.MicrosoftSystemRefresh.Arguments);
         }
 
-        public static void Worker_RunMSSystemRecovery(object sender, DoWorkEventArgs e)
+        public static void Worker_RunMSSystemRestore(object sender, DoWorkEventArgs e)
         {
             e.Result = RunProgram(ConfigManager.MicrosoftSystemRestore.ExePath, "");
         }

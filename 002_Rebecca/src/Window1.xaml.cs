@@ -348,7 +348,7 @@ namespace Rebecca
         {
             RemoveRPPage page = new RemoveRPPage(MachineManager.HasRecoveryMediaCreated == MachineManager.RECOVERY_MEDIA_CREATION_STATUS.COMPLETE);
             page._HomeButtonEvent = new EventHandler(ShowMenu);
-            page._CreateRecvoeryMediaEvent = new EventHandler(ShowUcrdPreWarning);
+            page._CreateRecoveryMediaEvent = new EventHandler(ShowUcrdPreWarning);
             page._ContinueEvent = delegate (object s, EventArgs args)
             {
                 RemovingRPPage removingPage = new RemovingRPPage();

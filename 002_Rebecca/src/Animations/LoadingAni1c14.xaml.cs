@@ -104,7 +104,7 @@ namespace Rebecca.Animations
 		}
 
         /// <summary>
-        /// Starts Worker_RunAnimation on a BackgroundWorker; StopAnimaiton ends its loop.
+        /// Starts Worker_RunAnimation on a BackgroundWorker; StopAnimation ends its loop.
         /// </summary>
         public void StartAnimation()
         {
@@ -113,7 +113,7 @@ namespace Rebecca.Animations
             worker.RunWorkerAsync();
         }
 
-        public void StopAnimaiton()
+        public void StopAnimation()
         {
             try
             {
@@ -125,7 +125,7 @@ namespace Rebecca.Animations
             }
             catch (Exception ex)
             {
-                String methodName = string.Format("LoadingAni.StopAnimaiton");
+                String methodName = string.Format("LoadingAni.StopAnimation");
                 LogManager.LogException(methodName, ex);
             }
         }

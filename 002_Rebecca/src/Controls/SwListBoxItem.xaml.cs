@@ -137,7 +137,7 @@ namespace Rebecca.Controls
         {
             // A worker that threw has no result: the item shows the warning icon.
             int exitCode = (e.Error == null) ? (int)e.Result : -1;
-            this._loadingAni.StopAnimaiton();
+            this._loadingAni.StopAnimation();
             this._loadingAni.Visibility = Visibility.Hidden;
             switch (exitCode)
             {

@@ -27,9 +27,9 @@ namespace Rebecca.Controls
 
 				FontFamily ff = new FontFamily("Microsoft JhengHei");
 				this._MediaName.FontFamily = ff;
-				this._reqirement.FontFamily = ff;
+				this._requirement.FontFamily = ff;
 				this._MediaName.FontWeight = FontWeights.Normal;
-				this._reqirement.FontWeight = FontWeights.Normal;
+				this._requirement.FontWeight = FontWeights.Normal;
 			}
 
 			// Init UI
@@ -48,7 +48,7 @@ namespace Rebecca.Controls
 						this._dvd.Visibility = Visibility.Visible;
 						this._MediaName.Background = Brushes.White;
 						this._MediaName.Foreground = Brushes.Black;
-						this._reqirement.Foreground = Brushes.Black;
+						this._requirement.Foreground = Brushes.Black;
 						break;
 					}
                     // DVD_DL -------------------------------------------------
@@ -57,7 +57,7 @@ namespace Rebecca.Controls
 						this._dvdDL.Visibility = Visibility.Visible;
 						this._MediaName.Background = Brushes.White;
 						this._MediaName.Foreground = Brushes.Black;
-						this._reqirement.Foreground = Brushes.Black;
+						this._requirement.Foreground = Brushes.Black;
 						break;
 					}
                     // BD -------------------------------------------------
@@ -66,7 +66,7 @@ namespace Rebecca.Controls
 						this._bluRay.Visibility = Visibility.Visible;
 						this._MediaName.Background = Brushes.White;
 						this._MediaName.Foreground = Brushes.Black;
-						this._reqirement.Foreground = Brushes.Black;
+						this._requirement.Foreground = Brushes.Black;
 						break;
 					}
                     // USB_FLASH_DRIVE -------------------------------------------------
@@ -76,7 +76,7 @@ namespace Rebecca.Controls
 						this._usbFlashDrive.Opacity = opacity;
 						this._MediaName.Background = Brushes.White;
 						this._MediaName.Foreground = Brushes.Black;
-						this._reqirement.Foreground = Brushes.Black;
+						this._requirement.Foreground = Brushes.Black;
 						break;
 					}
                 case RecoveryMediaRequirement.MEDIA_TYPE.NO_RECORDER:
@@ -84,7 +84,7 @@ namespace Rebecca.Controls
                         this._NoODD.Visibility = Visibility.Visible;
                         this.Stack1.Background = Brushes.LightPink;
                         this._MediaName.Foreground = new SolidColorBrush(Colors.Red);
-						this._reqirement.Foreground = new SolidColorBrush(Colors.Red);
+						this._requirement.Foreground = new SolidColorBrush(Colors.Red);
                         break;
                     }
 				default:
@@ -93,7 +93,7 @@ namespace Rebecca.Controls
 
 			// set texts
 			this._MediaName.Text = MediaName;
-			this._reqirement.Text = Description;
+			this._requirement.Text = Description;
 			this.MediaCount = mediaCount;
 		}
 

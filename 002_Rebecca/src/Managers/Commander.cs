@@ -9,7 +9,7 @@ namespace Rebecca.Managers
     using System.Windows;
     using System.Windows.Controls;
     
-    public delegate void CvaParserCaller(string DirName, string Lang, string SysID, out bool IsValid, out string CvaPathName, out string Title, out string Ver, out string VendorVer, out string SWType, out string Description, out string SlientInstallExe, out string SlientInstallPara, out bool IsSlientInstallExeExisting, out bool RunFromHDD, out bool MonitorChildProc, out List<string> IgnoreList, out bool ForceShutDown, out List<int> PassCodeList, out List<string> ReturnCodeList);
+    public delegate void CvaParserCaller(string DirName, string Lang, string SysID, out bool IsValid, out string CvaPathName, out string Title, out string Ver, out string VendorVer, out string SWType, out string Description, out string SilentInstallExe, out string SilentInstallPara, out bool IsSilentInstallExeExisting, out bool RunFromHDD, out bool MonitorChildProc, out List<string> IgnoreList, out bool ForceShutDown, out List<int> PassCodeList, out List<string> ReturnCodeList);
 
     public delegate void CvaParserCaller2(string DirName, string Lang, string SysID, out List<CvaResult> Result);
 }

@@ -174,7 +174,7 @@ namespace Rebecca.Managers
             return;
         }
 
-        public static bool DeteUSBPart(int DiskID)
+        public static bool DeleteUSBDrivePartition(int DiskID)
         {
             LogManager.NewLine();
             LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("--- start ---"));
@@ -645,14 +645,14 @@ namespace Rebecca.Managers
             {
                 // Find diskID by drive letter
                 string diskPartitionPath = "";
-                foreach (LogicalDiskToPartition ldToParition in LogicalDiskToPartition.GetInstances())
+                foreach (LogicalDiskToPartition ldToPartition in LogicalDiskToPartition.GetInstances())
                 {
-                    if (ldToParition.Dependent.RelativePath != string.Format("Win32_LogicalDisk.DeviceID=\"{0}:\"", targetDriveLetter))
+                    if (ldToPartition.Dependent.RelativePath != string.Format("Win32_LogicalDisk.DeviceID=\"{0}:\"", targetDriveLetter))
                     {
                         continue;
                     }
 
-                    diskPartitionPath = ldToParition.Antecedent.RelativePath;
+                    diskPartitionPath = ldToPartition.Antecedent.RelativePath;
                 }
                 if (diskPartitionPath == "")
                 {
@@ -713,14 +713,14 @@ namespace Rebecca.Managers
             {
                 // Find diskID by drive letter
                 string diskPartitionPath = "";
-                foreach (LogicalDiskToPartition ldToParition in LogicalDiskToPartition.GetInstances())
+                foreach (LogicalDiskToPartition ldToPartition in LogicalDiskToPartition.GetInstances())
                 {
-                    if (ldToParition.Dependent.RelativePath != string.Format("Win32_LogicalDisk.DeviceID=\"{0}:\"", targetDriveLetter))
+                    if (ldToPartition.Dependent.RelativePath != string.Format("Win32_LogicalDisk.DeviceID=\"{0}:\"", targetDriveLetter))
                     {
                         continue;
                     }
 
-                    diskPartitionPath = ldToParition.Antecedent.RelativePath;
+                    diskPartitionPath = ldToPartition.Antecedent.RelativePath;
                 }
                 if (diskPartitionPath == "")
                 {
@@ -868,12 +868,12 @@ namespace Rebecca.Managers
             return true;
         }
 
-        public static uint ConvertToUniMask(char drvLetter)
+        public static uint ConvertToUnitMask(char drvLetter)
         {
             uint drvIndex = (uint)(drvLetter - 'A');
-            uint uniMask = (uint)Math.Pow(2, drvIndex);
+            uint unitMask = (uint)Math.Pow(2, drvIndex);
 
-            return uniMask;
+            return unitMask;
         }
 
         private static string ConvertToDriveLetter(uint unitmask)

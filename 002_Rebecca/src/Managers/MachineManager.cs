@@ -400,7 +400,7 @@ namespace Rebecca.Managers
             }
         }
 
-        public static bool IsHPSuportAssistanceExisting
+        public static bool IsHPSupportAssistanceExisting
         {
             get
             {

@@ -137,11 +137,11 @@ namespace Rebecca.Managers
 
                             if (mediaRequirement.OnlyFactoryUpdateInLastPiece == true)
                             {
-                                strKey = GenerateMD5("", RecoveryPartitionManager.FactoryPathPathRoot);
+                                strKey = GenerateMD5("", RecoveryPartitionManager.FactoryUpdatePathRoot);
                             }
                             else
                             {
-                                strKey = GenerateMD5(RecoveryPartitionManager.BaseWimPathName, RecoveryPartitionManager.FactoryPathPathRoot, unitSizeByte, capacityByte, nthPiece);
+                                strKey = GenerateMD5(RecoveryPartitionManager.BaseWimPathName, RecoveryPartitionManager.FactoryUpdatePathRoot, unitSizeByte, capacityByte, nthPiece);
 
                                 DataSizeInByte += SplitMergeManager.GetDataSizeInPiece(RecoveryPartitionManager.BaseWimPathName, unitSizeByte, capacityByte, nthPiece);
                             }

@@ -369,7 +369,7 @@ namespace Rebecca.Managers
             List<FilePairing> list = new List<FilePairing>();
 
             int i = 1;
-            string swm_folder = Path.GetDirectoryName(RecoveryPartitionManager.FactoryPathPathRoot);
+            string swm_folder = Path.GetDirectoryName(RecoveryPartitionManager.FactoryUpdatePathRoot);
             string swm_filename = @"\factoryupdate.swm";
             string swm_full_target = string.Format(@"{0}{1}", swm_folder, swm_filename);
             while (File.Exists(swm_full_target))
@@ -393,7 +393,7 @@ namespace Rebecca.Managers
             
             LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format(@"--- handle FACTORY UPDATE WIM file ---"));
 
-            swm_folder = Path.GetDirectoryName(RecoveryPartitionManager.FactoryPathPathRoot);
+            swm_folder = Path.GetDirectoryName(RecoveryPartitionManager.FactoryUpdatePathRoot);
             swm_filename = @"\factoryupdate.wim";
             swm_full_target = string.Format(@"{0}{1}", swm_folder, swm_filename);
             if (File.Exists(swm_full_target))
@@ -550,7 +550,7 @@ namespace Rebecca.Managers
             return list;
         }
 
-        public static string FactoryPathPathRoot
+        public static string FactoryUpdatePathRoot
         {
             get
             {
@@ -575,9 +575,9 @@ namespace Rebecca.Managers
         /// <param name="RootDir"></param>
         /// <param name="DestPathRoot"></param>
         /// <param name="rule"></param>
-        /// <param name="AddDirParing"></param>
+        /// <param name="AddDirPairing"></param>
         /// <param name="list"></param>
-        private static void ScanRoot(string RootDir, string DestPathRoot, RecoverySourceRule rule, bool AddDirParing, ref List<FilePairing> list)
+        private static void ScanRoot(string RootDir, string DestPathRoot, RecoverySourceRule rule, bool AddDirPairing, ref List<FilePairing> list)
         {
 
             if (!Directory.Exists(RootDir))
@@ -679,7 +679,7 @@ namespace Rebecca.Managers
                     string sourceDirPathName = dInfo.FullName;
                     string targetDirPathName = string.Format (@"{0}{1}", DestPathRoot, dInfo.FullName.Replace(rule.RootPath, ""));
 
-                    if (AddDirParing)
+                    if (AddDirPairing)
                     {
                         FilePairing pair = new FilePairing(sourceDirPathName, targetDirPathName, dInfo.Attributes, -1);
                         LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format(@"    Add {0}", pair.SourcePathName));
@@ -687,7 +687,7 @@ namespace Rebecca.Managers
                         list.Add(pair);
                     }
 
-                    ScanRoot(dInfo.FullName, DestPathRoot, rule, AddDirParing, ref list);
+                    ScanRoot(dInfo.FullName, DestPathRoot, rule, AddDirPairing, ref list);
                 }
 
             }

@@ -22,9 +22,9 @@ namespace Rebecca.Managers
         public string VendorVer;
         public string SWType;
         public string Description;
-        public string SlientInstallExe;
-        public string SlientInstallPara;
-        public bool IsSlientInstallExeExisting;
+        public string SilentInstallExe;
+        public string SilentInstallPara;
+        public bool IsSilentInstallExeExisting;
         public bool RunFromHDD;
         public bool MonitorChildProc;
 
@@ -59,9 +59,9 @@ namespace Rebecca.Managers
                             out string VendorVer,
                             out string SWType,
                             out string Description,
-                            out string SlientInstallExe,
-                            out string SlientInstallPara,
-                            out bool IsSlientInstallExeExisting,
+                            out string SilentInstallExe,
+                            out string SilentInstallPara,
+                            out bool IsSilentInstallExeExisting,
                             out bool RunFromHDD,
                             out bool MonitorChildProc,
                             out List<string> IgnoreProcNameList,
@@ -82,9 +82,9 @@ namespace Rebecca.Managers
             VendorVer = "";
             SWType = "";
             Description = "";
-            SlientInstallExe = "";
-            SlientInstallPara = "";
-            IsSlientInstallExeExisting = false;
+            SilentInstallExe = "";
+            SilentInstallPara = "";
+            IsSilentInstallExeExisting = false;
             RunFromHDD = true;
             MonitorChildProc = true;
             IgnoreProcNameList = new List<string>();
@@ -224,8 +224,8 @@ namespace Rebecca.Managers
 
                     title_US = "";
                     Title = "";
-                    SlientInstallExe = "";
-                    SlientInstallPara = "";
+                    SilentInstallExe = "";
+                    SilentInstallPara = "";
 
                     desp_US = "";
                     string header = "";
@@ -338,7 +338,7 @@ namespace Rebecca.Managers
                                         tt = temp.Substring(0, dqPos + 1);
                                         if (temp.Length > (tt.Length + 1))   // there must be other character after \"
                                         {
-                                            SlientInstallPara = temp.Substring(dqPos + 1);
+                                            SilentInstallPara = temp.Substring(dqPos + 1);
                                         }
                                     }
                                 }
@@ -352,7 +352,7 @@ namespace Rebecca.Managers
                                     else
                                     {                          // Has space - e.g. setupall.exe -s
                                         tt = temp.Substring(0, spacePos);
-                                        SlientInstallPara = temp.Substring(spacePos + 1);
+                                        SilentInstallPara = temp.Substring(spacePos + 1);
                                     }
                                 }
 
@@ -360,7 +360,7 @@ namespace Rebecca.Managers
                                 {  // To remove the quotes like "JRE\setup.exe"
                                     tt = tt.Trim('"');
                                 }
-                                SlientInstallPara = SlientInstallPara.Trim();
+                                SilentInstallPara = SilentInstallPara.Trim();
 
                                 // For split/hotpatch
                                 int lastslashPos = tt.LastIndexOf("\\");
@@ -373,11 +373,11 @@ namespace Rebecca.Managers
 
                                 if (File.Exists(tt))
                                 {
-                                    SlientInstallExe = tt;
+                                    SilentInstallExe = tt;
                                 }
                                 else
                                 {
-                                    SlientInstallExe = string.Format( "{0}" , cvaDirName + tt);
+                                    SilentInstallExe = string.Format( "{0}" , cvaDirName + tt);
                                 }
                             }
 
@@ -413,28 +413,28 @@ namespace Rebecca.Managers
                     {
                         LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format( "    Error: {0} - Type is empty" , cvaPath));
                     }
-                    if (SlientInstallExe == "")
+                    if (SilentInstallExe == "")
                     {
                         LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format( "    Error: {0} - SilentInstall is empty" , cvaPath));
                     }
                     else
                     {
-                        // Check if file SlientInstall does exist
-                        LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format( "    Check file existence - \"{0}\"" , SlientInstallExe));
-                        if (File.Exists(SlientInstallExe) == false)
+                        // Check if file SilentInstall does exist
+                        LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format( "    Check file existence - \"{0}\"" , SilentInstallExe));
+                        if (File.Exists(SilentInstallExe) == false)
                         {
-                            LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format( "    Error: {0} - SilentInstall \"{1}\" is not existing" , cvaPath, SlientInstallExe));
-                            IsSlientInstallExeExisting = false;
+                            LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format( "    Error: {0} - SilentInstall \"{1}\" is not existing" , cvaPath, SilentInstallExe));
+                            IsSilentInstallExeExisting = false;
                         }
                         else
                         {
-                            IsSlientInstallExeExisting = true;
+                            IsSilentInstallExeExisting = true;
                         }
                     }
 
-                    if ((Title != "") && (Ver != "") && (SWType != "") && (SlientInstallExe != ""))
+                    if ((Title != "") && (Ver != "") && (SWType != "") && (SilentInstallExe != ""))
                     {
-                        if (IsSlientInstallExeExisting)
+                        if (IsSilentInstallExeExisting)
                         {
                             IsValid = true;
                         }
@@ -553,9 +553,9 @@ namespace Rebecca.Managers
             inst.VendorVer = "";
             inst.SWType = "";
             inst.Description = "";
-            inst.SlientInstallExe = "";
-            inst.SlientInstallPara = "";
-            inst.IsSlientInstallExeExisting = false;
+            inst.SilentInstallExe = "";
+            inst.SilentInstallPara = "";
+            inst.IsSilentInstallExeExisting = false;
             inst.RunFromHDD = true;
             inst.MonitorChildProc = true;
             inst.IgnoreProcNameList = new List<string>();
@@ -687,8 +687,8 @@ namespace Rebecca.Managers
                                 inst.Title = "";
                                 string desp_US = "";
 
-                                inst.SlientInstallExe = "";
-                                inst.SlientInstallPara = "";
+                                inst.SilentInstallExe = "";
+                                inst.SilentInstallPara = "";
 
                                 string header = "";
                                 bool isSupportedSysID = false;
@@ -800,7 +800,7 @@ namespace Rebecca.Managers
                                                     tt = temp.Substring(0, dqPos + 1);
                                                     if (temp.Length > (tt.Length + 1))   // there must be other character after \"
                                                     {
-                                                        inst.SlientInstallPara = temp.Substring(dqPos + 1);
+                                                        inst.SilentInstallPara = temp.Substring(dqPos + 1);
                                                     }
                                                 }
                                             }
@@ -814,7 +814,7 @@ namespace Rebecca.Managers
                                                 else
                                                 {                          // Has space - e.g. setupall.exe -s
                                                     tt = temp.Substring(0, spacePos);
-                                                    inst.SlientInstallPara = temp.Substring(spacePos + 1);
+                                                    inst.SilentInstallPara = temp.Substring(spacePos + 1);
                                                 }
                                             }
 
@@ -822,7 +822,7 @@ namespace Rebecca.Managers
                                             {  // To remove the quotes like "JRE\setup.exe"
                                                 tt = tt.Trim('"');
                                             }
-                                            inst.SlientInstallPara = inst.SlientInstallPara.Trim();
+                                            inst.SilentInstallPara = inst.SilentInstallPara.Trim();
                                             // For split/hotpatch
                                             int lastslashPos = tt.LastIndexOf("\\");
                                             string ttPurefile= tt.Substring(lastslashPos + 1);   // the full file name after the last slash
@@ -833,11 +833,11 @@ namespace Rebecca.Managers
                                             }
                                             if (File.Exists(tt))
                                             {
-                                                inst.SlientInstallExe = tt;
+                                                inst.SilentInstallExe = tt;
                                             }
                                             else
                                             {
-                                                inst.SlientInstallExe = string.Format( "{0}" , mainDir + tt);
+                                                inst.SilentInstallExe = string.Format( "{0}" , mainDir + tt);
                                             }
                                         }
 
@@ -873,26 +873,26 @@ namespace Rebecca.Managers
                                 {
                                     LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format( "    Error: {0} - Type is empty" , cvaPath));
                                 }
-                                if (inst.SlientInstallExe == "")
+                                if (inst.SilentInstallExe == "")
                                 {
                                     LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format( "    Error: {0} - SilentInstall is empty" , cvaPath));
                                 }
                                 else
                                 {
-                                    // Check if file SlientInstall does exist
-                                    LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format( "    Check file existence - \"{0}\"" , inst.SlientInstallExe));
-                                    if (File.Exists(inst.SlientInstallExe) == false)
+                                    // Check if file SilentInstall does exist
+                                    LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format( "    Check file existence - \"{0}\"" , inst.SilentInstallExe));
+                                    if (File.Exists(inst.SilentInstallExe) == false)
                                     {
-                                        LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format( "    Error: {0} - SilentInstall \"{1}\" is not existing" , cvaPath, inst.SlientInstallExe));
-                                        inst.IsSlientInstallExeExisting = false;
+                                        LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format( "    Error: {0} - SilentInstall \"{1}\" is not existing" , cvaPath, inst.SilentInstallExe));
+                                        inst.IsSilentInstallExeExisting = false;
                                     }
                                     else
                                     {
-                                        inst.IsSlientInstallExeExisting = true;
+                                        inst.IsSilentInstallExeExisting = true;
                                     }
                                 }
 
-                                if ((inst.Title != "") && (inst.Ver != "") && (inst.SWType != "") && (inst.SlientInstallExe != "") && (inst.IsSlientInstallExeExisting == true))
+                                if ((inst.Title != "") && (inst.Ver != "") && (inst.SWType != "") && (inst.SilentInstallExe != "") && (inst.IsSilentInstallExeExisting == true))
                                 {
                                     inst.IsValid = true;
                                 }

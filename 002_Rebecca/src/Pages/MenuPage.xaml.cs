@@ -118,16 +118,16 @@ namespace Rebecca.Pages
             _Group2.Children.Add(group_settings);
             #endregion
             // ================
-            #region group_maintainance
-            MenuGroup group_maintainance = new MenuGroup(TranslationManager.GetString(47), Rebecca.Properties.Resources.icon_precautions);
-            _Group3.Children.Add(group_maintainance);
+            #region group_maintenance
+            MenuGroup group_maintenance = new MenuGroup(TranslationManager.GetString(47), Rebecca.Properties.Resources.icon_precautions);
+            _Group3.Children.Add(group_maintenance);
 
             MenuEntry menu_item_microsoft_computer_checkup = new MenuEntry();
             menu_item_microsoft_computer_checkup.Title = TranslationManager.GetString(50);
             menu_item_microsoft_computer_checkup.Description = TranslationManager.GetString(22);
             menu_item_microsoft_computer_checkup.IsEnabledHandler = new DoWorkEventHandler(Director.Worker_IsComputerCheckupEnabled);
             menu_item_microsoft_computer_checkup.Click += new RoutedEventHandler(this.RunComputerCheckup);
-            group_maintainance.AddMenuEntry(menu_item_microsoft_computer_checkup);
+            group_maintenance.AddMenuEntry(menu_item_microsoft_computer_checkup);
 
             if (!Director.Worker_IsWimBootImage() && !Director.Worker_IsNoRpImage() && RecoveryPartitionManager.Exists)
             {
@@ -136,14 +136,14 @@ namespace Rebecca.Pages
                 menu_item_remove_recovery_partition.Description = TranslationManager.GetString(18);
                 menu_item_remove_recovery_partition.IsEnabledHandler = new DoWorkEventHandler(Director.Worker_IsRemoveRPEnabled);
                 menu_item_remove_recovery_partition.Click += new RoutedEventHandler(this.RunRemoveRecoveryPartition);
-                group_maintainance.AddMenuEntry(menu_item_remove_recovery_partition);
+                group_maintenance.AddMenuEntry(menu_item_remove_recovery_partition);
             }
 
             MenuGroup group_help = new MenuGroup(TranslationManager.GetString(46), Rebecca.Properties.Resources.icon_precautions);
             MenuEntry menu_item_hp_assistance = new MenuEntry();
             menu_item_hp_assistance.Title = TranslationManager.GetString(23);
             menu_item_hp_assistance.Description = TranslationManager.GetString(24);
-            menu_item_hp_assistance.IsEnabledHandler = new DoWorkEventHandler(Director.Worker_IsGetAssistanceEnbaled);
+            menu_item_hp_assistance.IsEnabledHandler = new DoWorkEventHandler(Director.Worker_IsGetAssistanceEnabled);
             menu_item_hp_assistance.IsShowingHandler = new DoWorkEventHandler(Director.Worker_IsGetAssistanceShowing);
             menu_item_hp_assistance.Click += new RoutedEventHandler(this.RunGetAssistance);
             group_help.AddMenuEntry(menu_item_hp_assistance);
@@ -198,7 +198,7 @@ namespace Rebecca.Pages
         public void RunMSSystemRestore(object sender, EventArgs e)
         {
             BackgroundWorker worker = new BackgroundWorker();
-            worker.DoWork += Director.Worker_RunMSSystemRecovery;
+            worker.DoWork += Director.Worker_RunMSSystemRestore;
             worker.RunWorkerAsync();
         }
 

@@ -11,7 +11,7 @@ namespace Rebecca.Pages
     public partial class RemoveRPPage : UserControl
     {
         public EventHandler _HomeButtonEvent = null;
-        public EventHandler _CreateRecvoeryMediaEvent = null;
+        public EventHandler _CreateRecoveryMediaEvent = null;
         public EventHandler _ContinueEvent = null;
 
         public RemoveRPPage(bool HasCreatedRecoveryMedia)
@@ -84,9 +84,9 @@ namespace Rebecca.Pages
 
         private void _CreateRecoveryMediaButton_Click(object sender, RoutedEventArgs e)
         {
-            if (_CreateRecvoeryMediaEvent != null)
+            if (_CreateRecoveryMediaEvent != null)
             {
-                this.Dispatcher.BeginInvoke(_CreateRecvoeryMediaEvent, null, null);
+                this.Dispatcher.BeginInvoke(_CreateRecoveryMediaEvent, null, null);
             }
         }
 

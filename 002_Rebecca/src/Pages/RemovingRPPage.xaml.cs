@@ -88,7 +88,7 @@ namespace Rebecca.Pages
 
         void worker_RemoveRecoveryPartitionCompleted(object sender, RunWorkerCompletedEventArgs e)
         {
-            this._LoadingAni.StopAnimaiton();
+            this._LoadingAni.StopAnimation();
             this._HomeButton.IsEnabled = true;
 
             // The worker's result is true only when the partition was removed.

@@ -6,7 +6,7 @@
  * disc type to a media type, highlights the matching item, stops the waiting animation and shows
  * the drive's label, model and size with the confirm controls. Yes and No raise the owner's events
  * through the Dispatcher; No, or DeviceChanged, clears the selection and restarts the wait.
- * _HighlightedItem and bMediaArribed carry the selection state between these handlers.
+ * _HighlightedItem and bMediaArrived carry the selection state between these handlers.
  */
 using System;
 using System.Collections.Generic;
@@ -54,7 +54,7 @@ namespace Rebecca.Pages
         List<RecoveryMediaRequirement>          _MediaRequirementList = null;
         /// <summary>
         /// Recreated each time the page starts waiting for media, and set to null once media is
-        /// accepted. MediaArriveEvent calls StopAnimaiton on it when a wait is running.
+        /// accepted. MediaArriveEvent calls StopAnimation on it when a wait is running.
         /// </summary>
         LoadingAni1c14                          _LoadingAni = null;
         /// <summary>
@@ -72,7 +72,7 @@ namespace Rebecca.Pages
         /// Set true only at the end of a successful MediaArriveEvent. ButtonNo_Click reads it to
         /// choose between leaving the page and withdrawing the inserted media.
         /// </summary>
-        public bool                             bMediaArribed = false;
+        public bool                             bMediaArrived = false;
 
         /// <summary>
         /// Static, so a limit read from the config file by any instance applies to all later
@@ -164,7 +164,7 @@ namespace Rebecca.Pages
         }
         /// <summary>
         /// A device change while an item is highlighted is handled as a No click. MediaArriveEvent
-        /// sets _HighlightedItem and bMediaArribed together, so this normally takes the withdraw
+        /// sets _HighlightedItem and bMediaArrived together, so this normally takes the withdraw
         /// path: the selection is cleared and _CancelInsertedMediaEvent is raised.
         /// </summary>
         public void DeviceChanged() 
@@ -320,7 +320,7 @@ namespace Rebecca.Pages
                 }
                 else
                 {
-                    if (HasCapibility(ref SupportedWritableList, RecoveryMediaRequirement.MEDIA_TYPE.DVD))
+                    if (HasCapability(ref SupportedWritableList, RecoveryMediaRequirement.MEDIA_TYPE.DVD))
                     {
                         //--- Add DVD ---
                         LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, "RecoveryMediaRequirement.MEDIA_TYPE.DVD - start");
@@ -338,7 +338,7 @@ namespace Rebecca.Pages
                         LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, "RecoveryMediaRequirement.MEDIA_TYPE.DVD - end");
                     }
 
-                    if (HasCapibility(ref SupportedWritableList, RecoveryMediaRequirement.MEDIA_TYPE.DVD_DL))
+                    if (HasCapability(ref SupportedWritableList, RecoveryMediaRequirement.MEDIA_TYPE.DVD_DL))
                     {
                         //--- Add DVD DL ---
                         LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, "RecoveryMediaRequirement.MEDIA_TYPE.DVD_DL - start");
@@ -377,7 +377,7 @@ namespace Rebecca.Pages
         /// a category with no case here, it returns false. updateSupportedMedia asks only about DVD
         /// and DVD_DL.
         /// </summary>
-        public bool HasCapibility(ref List<BurnLibrary.Info.PROFILE_TYPE> SupportedWritableList, RecoveryMediaRequirement.MEDIA_TYPE MediaType)
+        public bool HasCapability(ref List<BurnLibrary.Info.PROFILE_TYPE> SupportedWritableList, RecoveryMediaRequirement.MEDIA_TYPE MediaType)
         {
             switch(MediaType)
             {
@@ -410,11 +410,11 @@ namespace Rebecca.Pages
             }
 
             return false;
-        }   //HasCapibility
+        }   //HasCapability
 
         /// <summary>
         /// Runs each time the control is loaded. It resets labels and visibility, clears
-        /// bMediaArribed, and starts the requirement check on a BackgroundWorker. Because the
+        /// bMediaArrived, and starts the requirement check on a BackgroundWorker. Because the
         /// worker is created on the UI thread, its completion handler runs on the UI thread.
         /// </summary>
         private void UserControl_Loaded(object sender, RoutedEventArgs e)
@@ -440,7 +440,7 @@ namespace Rebecca.Pages
             _ContinueText.Visibility = Visibility.Hidden;
             _FormatText.Visibility = Visibility.Hidden;
             _RemovableMediaModelName.Visibility = Visibility.Hidden;
-            bMediaArribed = false;
+            bMediaArrived = false;
 
             //use new thread to get MediaRequirementList, because it needs to spend time checking space
             BackgroundWorker MediaRequirementChecker = new BackgroundWorker();
@@ -603,14 +603,14 @@ namespace Rebecca.Pages
                         string prompt_FormatFixed = TranslationManager.GetString(666).Replace("00", UnitConvert.ByteToGB(RecoveryPartitionManager.GetRPUsedSpaceInByte()).ToString());
                         this._FormatText.Text = prompt_FormatFixed;
                         this._FormatText.Visibility = Visibility.Visible;
-                        DriveInfo di_Figxed = new DriveInfo(@_DriveLetter);
-                        if (di_Figxed.VolumeLabel != "")
+                        DriveInfo di_Fixed = new DriveInfo(@_DriveLetter);
+                        if (di_Fixed.VolumeLabel != "")
                         {
-                            _RemovableMediaModelName.Text = _DriveLetter + ":\\ (" + di_Figxed.VolumeLabel + ") " + GetDriveModelNameFromDriveLetter(_DriveLetter) + " " + di_Figxed.TotalSize.ToString();
+                            _RemovableMediaModelName.Text = _DriveLetter + ":\\ (" + di_Fixed.VolumeLabel + ") " + GetDriveModelNameFromDriveLetter(_DriveLetter) + " " + di_Fixed.TotalSize.ToString();
                         }
                         else
                         {
-                            _RemovableMediaModelName.Text = _DriveLetter + ":\\ " + GetDriveModelNameFromDriveLetter(_DriveLetter) + " " + di_Figxed.TotalSize.ToString();
+                            _RemovableMediaModelName.Text = _DriveLetter + ":\\ " + GetDriveModelNameFromDriveLetter(_DriveLetter) + " " + di_Fixed.TotalSize.ToString();
                         }
                         _RemovableMediaModelName.Visibility = Visibility.Visible;
                     }
@@ -657,7 +657,7 @@ namespace Rebecca.Pages
                 // _LoadingAni is null when media arrives before the page was loaded.
                 if (_LoadingAni != null)
                 {
-                    _LoadingAni.StopAnimaiton();
+                    _LoadingAni.StopAnimation();
                 }
 
                 _LoadingAniHolder.Visibility = Visibility.Hidden;
@@ -674,7 +674,7 @@ namespace Rebecca.Pages
                 // For disc media _FormatText was emptied above, so showing it adds no text.
                 _FormatText.Visibility = Visibility.Visible;
 
-                bMediaArribed = true;
+                bMediaArrived = true;
             }
             catch (Exception ex)
             {
@@ -738,7 +738,7 @@ namespace Rebecca.Pages
         /// </summary>
         private void ButtonNo_Click(object sender, RoutedEventArgs e)
         {
-            if (bMediaArribed == false)
+            if (bMediaArrived == false)
             {
                 if (_HomeButtonEvent != null)
                 {
@@ -766,11 +766,11 @@ namespace Rebecca.Pages
                     _LoadingAni.StartAnimation();
                 }
 
-                // bMediaArribed is cleared only when a cancel handler is attached; otherwise it
+                // bMediaArrived is cleared only when a cancel handler is attached; otherwise it
                 // stays true, and the next No takes this branch again.
                 if (_CancelInsertedMediaEvent != null)
                 {
-                    bMediaArribed = false;
+                    bMediaArrived = false;
                     this._NoButton.Dispatcher.BeginInvoke(_CancelInsertedMediaEvent, null, null);
                 }
             }

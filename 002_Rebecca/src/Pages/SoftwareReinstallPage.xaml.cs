@@ -31,7 +31,7 @@ namespace Rebecca.Pages
             get;
             private set;
         }
-        public bool isActived
+        public bool isActivated
         {
             get
             {
@@ -303,7 +303,7 @@ namespace Rebecca.Pages
                 listBoxitem._description.Text = SwEntry.Description;
 
                 listBoxitem.CheckHandler += new EventHandler(UpdateSelection);
-                listBoxitem.completeAction += new EventHandler(StartInsallSoftware);
+                listBoxitem.completeAction += new EventHandler(StartInstallSoftware);
                 panel.Children.Add(listBoxitem);
                 UpdateDescription();
             }
@@ -530,7 +530,7 @@ namespace Rebecca.Pages
             HasInstallError = false;
             HasSuccessInstall = false;
 
-            this.Dispatcher.BeginInvoke(new EventHandler(StartInsallSoftware), new object[] { "Initial", null });
+            this.Dispatcher.BeginInvoke(new EventHandler(StartInstallSoftware), new object[] { "Initial", null });
         }
 
         private void UnfreezeSelection(Object obj, EventArgs args)
@@ -557,7 +557,7 @@ namespace Rebecca.Pages
         }
 
         private static bool HasSuccessInstall = false;
-        private void StartInsallSoftware(Object obj, EventArgs args)
+        private void StartInstallSoftware(Object obj, EventArgs args)
         {
             string s_errorMsg, s_showMsg;
             // record the return code of previous installing operation

@@ -152,7 +152,7 @@ namespace Rebecca.Units
                                 LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("--- handle FACTORY UPDATE SWM file ---"));
                                     #region handle FACTORY UPDATE SWM file
                                 index = 1;
-                                string factoryupdate = System.IO.Path.GetDirectoryName(RecoveryPartitionManager.FactoryPathPathRoot);
+                                string factoryupdate = System.IO.Path.GetDirectoryName(RecoveryPartitionManager.FactoryUpdatePathRoot);
                                 string factoryupdateimagFilegiName = (@"\factoryupdate.swm");
                                 string factoryupdateimagFileName = (String.Format("{0}{1}", factoryupdate, factoryupdateimagFilegiName));
                                 while (File.Exists(factoryupdateimagFileName))
@@ -178,7 +178,7 @@ namespace Rebecca.Units
                                 #endregion
                                 LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("--- handle FACTORY UPDATE WIM file ---"));
                                 #region handle FACTORY UPDATE WIM file
-                                factoryupdate = System.IO.Path.GetDirectoryName(RecoveryPartitionManager.FactoryPathPathRoot);
+                                factoryupdate = System.IO.Path.GetDirectoryName(RecoveryPartitionManager.FactoryUpdatePathRoot);
                                 factoryupdateimagFilegiName = (@"\factoryupdate.wim");
                                 factoryupdateimagFileName = (String.Format("{0}{1}", factoryupdate, factoryupdateimagFilegiName));
                                 if (File.Exists(factoryupdateimagFileName))
