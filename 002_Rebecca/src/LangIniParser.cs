@@ -21,7 +21,7 @@ namespace Rebecca
 				// Parse ini text            
 				string[] text = Properties.Resources.Lang.Split(new string[] { "\r\n" }, StringSplitOptions.None);
 
-				string key = "";
+				string section = "";
 
 				for (int i = 0; i < text.Length; i++)
 				{
@@ -29,13 +29,13 @@ namespace Rebecca
 
 					if (line.StartsWith("[") && line.EndsWith("]"))
 					{
-						key = line.Substring(1, line.Length - 2);
+						section = line.Substring(1, line.Length - 2);
 					}
 
 
 					if (line.IndexOf(code) != -1)
 					{
-						RetValue = key;
+						RetValue = section;
 
 						LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("    [SET] RetValue = {0}", RetValue));
 						break;

@@ -51,7 +51,7 @@ namespace Rebecca.Animations
             _IsRunning = true;
 
             int colorIndex = 0;
-            double stepCount = 1.0/((double)_loadingItemList.Count);
+            double opacityStep = 1.0 / _loadingItemList.Count;
  
             try
             {
@@ -65,10 +65,10 @@ namespace Rebecca.Animations
 
                         for (int j = 0; j <= colorIndex; j++)
                         {
-                            tmpOpacity += stepCount;
+                            tmpOpacity += opacityStep;
                             this.Dispatcher.Invoke(new EventHandler(_loadingItemList[j].UpdateOpacity), new object[] { tmpOpacity, null });
                         }
-                        opacity += stepCount / 1.0f;
+                        opacity += opacityStep;
                         System.Threading.Thread.Sleep(100);
                     }
                     colorIndex++;
@@ -87,10 +87,10 @@ namespace Rebecca.Animations
                         for (int j = 0; j < _loadingItemList.Count; j++)
                         {
                             int Index = (colorIndex + j + 1) % _loadingItemList.Count;
-                            tmpOpacity += stepCount;
+                            tmpOpacity += opacityStep;
                             this.Dispatcher.Invoke(new EventHandler(_loadingItemList[Index].UpdateOpacity), new object[] { tmpOpacity, null });
                         }
-                        opacity += stepCount / 1.0f;
+                        opacity += opacityStep;
                         System.Threading.Thread.Sleep(100);
                     }
                     colorIndex++;

@@ -70,10 +70,10 @@ namespace Rebecca.Controls
             this.eStatus = Status.PENDING;
 
             // incoperate with director
-            List<object> ret = new List<object>();
-            ret.Add(_source.SwType);
-            ret.Add(true);
-            this.Dispatcher.BeginInvoke(this.CheckHandler, ret, null);
+            List<object> checkArgs = new List<object>();
+            checkArgs.Add(_source.SwType);
+            checkArgs.Add(true);
+            this.Dispatcher.BeginInvoke(this.CheckHandler, checkArgs, null);
         }
 
         private void _checkBox_Unchecked(object sender, RoutedEventArgs e)
@@ -87,10 +87,10 @@ namespace Rebecca.Controls
             this.eStatus = Status.UNSELECTED;
 
             // incoperate with director
-            List<object> ret = new List<object>();
-            ret.Add(_source.SwType);
-            ret.Add(false);
-            this.Dispatcher.BeginInvoke(this.CheckHandler, ret, null);
+            List<object> checkArgs = new List<object>();
+            checkArgs.Add(_source.SwType);
+            checkArgs.Add(false);
+            this.Dispatcher.BeginInvoke(this.CheckHandler, checkArgs, null);
         }
         #endregion
 

@@ -50,8 +50,8 @@ namespace Rebecca.Managers
 					if (idx2 != -1)
 					{
 						string EnvVar = startInfo.Arguments.Substring(idx1, (idx2 - idx1) + 1);
-						string EnvVarValue = EnvVar.Substring(1, EnvVar.Length - 2);
-						string newValue = Environment.GetEnvironmentVariable(EnvVarValue) ?? "";
+						string EnvVarName = EnvVar.Substring(1, EnvVar.Length - 2);
+						string newValue = Environment.GetEnvironmentVariable(EnvVarName) ?? "";
 						startInfo.Arguments = startInfo.Arguments.Remove(idx1, EnvVar.Length).Insert(idx1, newValue);
 						searchFrom = idx1 + newValue.Length;
 						FoundEnvVar = true;
@@ -121,21 +121,21 @@ namespace Rebecca.Managers
 
 								// Processes sharing a name are the counter instances "name", "name#1", ...; the
 								// one whose "ID Process" is p.Id is the instance of p.
-								Process[] p1 = Process.GetProcessesByName(p.ProcessName);
-								for (int n = 0; n < p1.Length && !IsChildAlive; n++)
+								Process[] sameNameProcesses = Process.GetProcessesByName(p.ProcessName);
+								for (int n = 0; n < sameNameProcesses.Length && !IsChildAlive; n++)
 								{
 									string instance = (n == 0) ? p.ProcessName : string.Format("{0}#{1}", p.ProcessName, n);
-									using (PerformanceCounter id = new PerformanceCounter("Process", "ID Process", instance))
-									using (PerformanceCounter p2 = new PerformanceCounter("Process", "Creating Process Id", instance))
+									using (PerformanceCounter idCounter = new PerformanceCounter("Process", "ID Process", instance))
+									using (PerformanceCounter parentIdCounter = new PerformanceCounter("Process", "Creating Process Id", instance))
 									{
-										if ((int)id.RawValue == p.Id && (int)p2.RawValue == PID)
+										if ((int)idCounter.RawValue == p.Id && (int)parentIdCounter.RawValue == PID)
 										{
 											IsChildAlive = true;
 											LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("    Child process is running - PID {0}  Name: {1}", p.Id, p.ProcessName));
 										}
 									}
 								}
-								foreach (Process same in p1)
+								foreach (Process same in sameNameProcesses)
 								{
 									same.Dispose();
 								}

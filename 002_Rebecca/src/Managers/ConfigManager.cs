@@ -54,18 +54,18 @@ namespace Rebecca.Managers
 						RegSubKey = RegSubKey_x64;
 					}
 
-					RegistryKey rk1 = Registry.LocalMachine.OpenSubKey(RegSubKey, false);
-					if (rk1 != null)
+					RegistryKey key = Registry.LocalMachine.OpenSubKey(RegSubKey, false);
+					if (key != null)
 					{
 						object Obj = null;
 
-						Obj = rk1.GetValue(RegKey);
+						Obj = key.GetValue(RegKey);
 
 						if (Obj != null)
 						{
 							Value = Obj.ToString();
 						}
-						rk1.Close();
+						key.Close();
 					}
 
 					return Value;
@@ -278,8 +278,8 @@ namespace Rebecca.Managers
 				{
 					int idx2 = PathName.IndexOf("%", idx1 + 1);
 					string EnvVar = PathName.Substring(idx1, (idx2 - idx1) + 1);
-					string EnvVarValue = EnvVar.Substring(1, EnvVar.Length - 2);
-					string newValue = Environment.GetEnvironmentVariable(EnvVarValue);
+					string EnvVarName = EnvVar.Substring(1, EnvVar.Length - 2);
+					string newValue = Environment.GetEnvironmentVariable(EnvVarName);
 					PathName = PathName.Replace(EnvVar, newValue);
 					FoundEnvVar = true;
 				}

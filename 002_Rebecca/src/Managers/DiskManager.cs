@@ -217,14 +217,14 @@ namespace Rebecca.Managers
                 process.StartInfo = psi;
                 process.Start();
 
-                string output2 = process.StandardOutput.ReadToEnd();
+                string output = process.StandardOutput.ReadToEnd();
 
                 process.WaitForExit();
 
                 int exitCode = process.ExitCode;
                 process.Close();
 
-                LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, output2);
+                LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, output);
                 LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("    Delete disk partition complete"));
                 LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("    ExitCode = {0}", exitCode));
 
@@ -295,14 +295,14 @@ namespace Rebecca.Managers
                 process.StartInfo = psi;
                 process.Start();
 
-                string output2 = process.StandardOutput.ReadToEnd();
+                string output = process.StandardOutput.ReadToEnd();
 
                 process.WaitForExit();
 
                 int exitCode = process.ExitCode;
                 process.Close();
 
-                LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, output2);
+                LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, output);
                 LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("    Clean disk complete"));
                 LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("    ExitCode = {0}", exitCode));
 

@@ -70,41 +70,41 @@ namespace Rebecca.Managers
 
         private static Brandings QueryBranding()
         {
-            string tmp = "";
+            string model = "";
 
             ManagementObjectSearcher moSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystem");
             ManagementObjectCollection moCollection = moSearcher.Get();
 
             foreach (ManagementObject computerSystem in moCollection)
             {
-                tmp = computerSystem["Model"].ToString();
+                model = computerSystem["Model"].ToString();
             }
             moCollection.Dispose();
             moSearcher.Dispose();
 
-            tmp = tmp.Trim().ToUpper();
+            model = model.Trim().ToUpper();
 
-            if (tmp.IndexOf("COMPAQ", StringComparison.OrdinalIgnoreCase) >= 0 || tmp.IndexOf("PRESARIO", StringComparison.OrdinalIgnoreCase) >= 0)
+            if (model.IndexOf("COMPAQ", StringComparison.OrdinalIgnoreCase) >= 0 || model.IndexOf("PRESARIO", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return Brandings.COMPAQ;
             }
-            else if (tmp.IndexOf("VOODOO", StringComparison.OrdinalIgnoreCase) >= 0)
+            else if (model.IndexOf("VOODOO", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return Brandings.VOODOO;
             }
-            else if (tmp.IndexOf("TOUCHSMART", StringComparison.OrdinalIgnoreCase) >= 0 || tmp.IndexOf("TOUCH SMART", StringComparison.OrdinalIgnoreCase) >= 0)
+            else if (model.IndexOf("TOUCHSMART", StringComparison.OrdinalIgnoreCase) >= 0 || model.IndexOf("TOUCH SMART", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return Brandings.TOUCH_SMART;
             }
-            else if (tmp.IndexOf("ENVY", StringComparison.OrdinalIgnoreCase) >= 0)
+            else if (model.IndexOf("ENVY", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return Brandings.ENVY;
             }
-            else if (tmp.IndexOf("HDX", StringComparison.OrdinalIgnoreCase) >= 0)
+            else if (model.IndexOf("HDX", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return Brandings.HDX;
             }
-            else if (tmp.IndexOf("HP G", StringComparison.OrdinalIgnoreCase) >= 0)
+            else if (model.IndexOf("HP G", StringComparison.OrdinalIgnoreCase) >= 0)
             {
                 return Brandings.HP_G;
             }
@@ -116,19 +116,19 @@ namespace Rebecca.Managers
 
         private static Manufacturers QueryManufacturer()
         {
-            string tmp = "";
+            string manufacturer = "";
 
             ManagementObjectSearcher moSearcher = new ManagementObjectSearcher("SELECT * FROM Win32_ComputerSystem");
             ManagementObjectCollection moCollection = moSearcher.Get();
 
             foreach (ManagementObject computerSystem in moCollection)
             {
-                tmp = computerSystem["Manufacturer"].ToString();
+                manufacturer = computerSystem["Manufacturer"].ToString();
             }
             moCollection.Dispose();
             moSearcher.Dispose();
 
-            if (tmp.Trim().Equals("MellaDor") || tmp.Trim().Equals("HP"))
+            if (manufacturer.Trim().Equals("MellaDor") || manufacturer.Trim().Equals("HP"))
             {
                 return Manufacturers.HP;
             }
@@ -350,9 +350,9 @@ namespace Rebecca.Managers
                 {
                     //queyr system bios version
                     ManagementClass mc = new ManagementClass("Win32_BIOS"); //取主板BIOS  
-                    ManagementObjectCollection moc3 = mc.GetInstances();    //取多實  
+                    ManagementObjectCollection moc = mc.GetInstances();    //取多實  
                     string verNum = "";
-                    foreach (ManagementObject mo in moc3)
+                    foreach (ManagementObject mo in moc)
                     {
                         verNum = mo.Properties["SMBIOSBIOSVersion"].Value.ToString();
                     }

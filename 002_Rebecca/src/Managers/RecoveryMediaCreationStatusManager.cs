@@ -47,11 +47,11 @@ namespace Rebecca.Managers
 
                     bool isError = false;
 
-                    FileIOPermission f = null;
+                    FileIOPermission permission = null;
                     try
                     {
-                        f = new FileIOPermission(FileIOPermissionAccess.AllAccess, fullPath);
-                        f.Demand();
+                        permission = new FileIOPermission(FileIOPermissionAccess.AllAccess, fullPath);
+                        permission.Demand();
                     }
                     catch
                     {
@@ -106,11 +106,11 @@ namespace Rebecca.Managers
                 /* 取路徑 */
                 String fullPath = outputPathList[ii];
 
-                FileIOPermission f = null;
+                FileIOPermission permission = null;
                 try
                 {
-                    f = new FileIOPermission(FileIOPermissionAccess.AllAccess, fullPath);
-                    f.Demand();
+                    permission = new FileIOPermission(FileIOPermissionAccess.AllAccess, fullPath);
+                    permission.Demand();
                 }
                 catch
                 {

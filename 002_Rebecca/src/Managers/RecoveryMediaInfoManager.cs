@@ -78,19 +78,19 @@ namespace Rebecca.Managers
                 execProcess.Start();
 
                 bool isContentStart = false;
-                string tL;
-                while ((tL = execProcess.StandardOutput.ReadLine()) != null)
+                string outputLine;
+                while ((outputLine = execProcess.StandardOutput.ReadLine()) != null)
                 {
                     if (isContentStart == false)
                     {
-                        if (tL.IndexOf("Index") >= 0)
+                        if (outputLine.IndexOf("Index") >= 0)
                         {
                             isContentStart = true;
                         }
                     }
                     else
                     {
-                        if (tL.IndexOf("The operation") >= 0)
+                        if (outputLine.IndexOf("The operation") >= 0)
                         {
                             isContentStart = false;
                         }
@@ -98,7 +98,7 @@ namespace Rebecca.Managers
 
                     if (isContentStart == true)
                     {
-                        sb.AppendFormat("{0}\r\n", tL);
+                        sb.AppendFormat("{0}\r\n", outputLine);
                     }
                 }
                 execProcess.WaitForExit();
@@ -223,20 +223,20 @@ namespace Rebecca.Managers
                 case RecoveryMediaRequirement.MEDIA_TYPE.BD:
                     {
                         int singlePieceCapacityMB = ConfigManager.MediaInfo.GetMediaCapacity(mediaType);
-                        long factorySizeINB = RecoveryPartitionManager.GetImageSizeInByte(false);
-                        int factorySizeInMB = (int)Math.Ceiling(factorySizeINB * 1.0 / 1024 / 1024);
+                        long imageSizeInByte = RecoveryPartitionManager.GetImageSizeInByte(false);
+                        int imageSizeInMB = (int)Math.Ceiling(imageSizeInByte * 1.0 / 1024 / 1024);
 
                         int multiMediaCount = 0;
 
-                        if (factorySizeInMB <= singlePieceCapacityMB)
+                        if (imageSizeInMB <= singlePieceCapacityMB)
                         {
                             multiMediaCount = 1;
                         }
                         else
                         {
-                            factorySizeINB = RecoveryPartitionManager.GetImageSizeInByte(true);
-                            factorySizeInMB = (int)Math.Ceiling(factorySizeINB * 1.0 / 1024 / 1024);
-                            multiMediaCount = (int)Math.Ceiling(factorySizeInMB * 1.0 / singlePieceCapacityMB);
+                            imageSizeInByte = RecoveryPartitionManager.GetImageSizeInByte(true);
+                            imageSizeInMB = (int)Math.Ceiling(imageSizeInByte * 1.0 / 1024 / 1024);
+                            multiMediaCount = (int)Math.Ceiling(imageSizeInMB * 1.0 / singlePieceCapacityMB);
                         }
 
                         return multiMediaCount;
@@ -363,11 +363,11 @@ namespace Rebecca.Managers
             byte[] DirStringData = null;
             if (Directory.Exists(factoryUpdatePathRoot))
             {
-                string strTmp1 = GenerateDirString(factoryUpdatePathRoot);
-                DirStringData = new byte[strTmp1.Length];
-                for (int nn = 0; nn < strTmp1.Length; nn++)
+                string dirSizeString = GenerateDirString(factoryUpdatePathRoot);
+                DirStringData = new byte[dirSizeString.Length];
+                for (int nn = 0; nn < dirSizeString.Length; nn++)
                 {
-                    DirStringData[nn] = (byte)strTmp1[nn];
+                    DirStringData[nn] = (byte)dirSizeString[nn];
                 }
             }
 
@@ -477,11 +477,11 @@ namespace Rebecca.Managers
             byte[] DirStringData = null;
             if (Directory.Exists(factoryUpdatePathRoot))
             {
-                string strTmp1 = GenerateDirString(factoryUpdatePathRoot);
-                DirStringData = new byte[strTmp1.Length];
-                for (int nn = 0; nn < strTmp1.Length; nn++)
+                string dirSizeString = GenerateDirString(factoryUpdatePathRoot);
+                DirStringData = new byte[dirSizeString.Length];
+                for (int nn = 0; nn < dirSizeString.Length; nn++)
                 {
-                    DirStringData[nn] = (byte)strTmp1[nn];
+                    DirStringData[nn] = (byte)dirSizeString[nn];
                 }
             }
 

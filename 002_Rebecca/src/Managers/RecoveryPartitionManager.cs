@@ -92,15 +92,15 @@ namespace Rebecca.Managers
                     LogManager.NewLine();
                     LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, "--- start ---");
 
-                    System.Diagnostics.Process process1 = new System.Diagnostics.Process();
-                    process1.StartInfo.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "QueryWinRE.cmd";
+                    System.Diagnostics.Process process = new System.Diagnostics.Process();
+                    process.StartInfo.FileName = System.AppDomain.CurrentDomain.BaseDirectory + "QueryWinRE.cmd";
                     // do not display QueryWinRE.cmd window
-                    process1.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
-                    process1.Start();
-                    process1.WaitForExit();
-                    int exitCode = process1.ExitCode;
-                    process1.Close();
-                    LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, "Command: " + process1.StartInfo.FileName);
+                    process.StartInfo.WindowStyle = System.Diagnostics.ProcessWindowStyle.Hidden;
+                    process.Start();
+                    process.WaitForExit();
+                    int exitCode = process.ExitCode;
+                    process.Close();
+                    LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, "Command: " + process.StartInfo.FileName);
                     LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, "Return: " + exitCode);
                     LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, "        " + exitCode);
                     if (exitCode == 0)

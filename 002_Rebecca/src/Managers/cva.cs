@@ -205,8 +205,8 @@ namespace Rebecca.Managers
             string cvaDirName = "";
 
             // directory of the cva file
-            int temp1 = cvaPath.LastIndexOf("\\");
-            cvaDirName = cvaPath.Substring(0, (temp1 + 1));
+            int lastBackslashPos = cvaPath.LastIndexOf("\\");
+            cvaDirName = cvaPath.Substring(0, (lastBackslashPos + 1));
 
             // create a Stream
             using (StreamReader sr = new StreamReader(cvaPath))
@@ -282,9 +282,9 @@ namespace Rebecca.Managers
                         }
                         else if (header == "System Information")
                         {
-                            string sesString = string.Format("=0x{0}" , SysID);
-                            int sesPos = aLine.IndexOf(sesString);
-                            if (!isSupportedSysID && sesPos != -1)
+                            string sysIdToken = string.Format("=0x{0}" , SysID);
+                            int sysIdPos = aLine.IndexOf(sysIdToken);
+                            if (!isSupportedSysID && sysIdPos != -1)
                             {
                                 isSupportedSysID = true;
                             }
@@ -329,14 +329,14 @@ namespace Rebecca.Managers
                                 }
 
                                 // To separate exe and para. Here we assume no double quote around exe name 
-                                string tt = "";
+                                string exePath = "";
                                 if (temp.StartsWith("\""))
                                 {                    // start with double quote - e.g. "i386\setupall.exe" -s"
                                     int dqPos = temp.IndexOf("\"", 1);
                                     if (dqPos != -1)
                                     {
-                                        tt = temp.Substring(0, dqPos + 1);
-                                        if (temp.Length > (tt.Length + 1))   // there must be other character after \"
+                                        exePath = temp.Substring(0, dqPos + 1);
+                                        if (temp.Length > (exePath.Length + 1))   // there must be other character after \"
                                         {
                                             SilentInstallPara = temp.Substring(dqPos + 1);
                                         }
@@ -347,37 +347,37 @@ namespace Rebecca.Managers
                                     int spacePos = temp.IndexOf(" ");
                                     if (spacePos == -1)
                                     {                  // No space - e.g. setupall.exe
-                                        tt = temp;
+                                        exePath = temp;
                                     }
                                     else
                                     {                          // Has space - e.g. setupall.exe -s
-                                        tt = temp.Substring(0, spacePos);
+                                        exePath = temp.Substring(0, spacePos);
                                         SilentInstallPara = temp.Substring(spacePos + 1);
                                     }
                                 }
 
-                                if (tt.StartsWith("\"") && tt.EndsWith("\""))
+                                if (exePath.StartsWith("\"") && exePath.EndsWith("\""))
                                 {  // To remove the quotes like "JRE\setup.exe"
-                                    tt = tt.Trim('"');
+                                    exePath = exePath.Trim('"');
                                 }
                                 SilentInstallPara = SilentInstallPara.Trim();
 
                                 // For split/hotpatch
-                                int lastslashPos = tt.LastIndexOf("\\");
-                                string ttPurefile= tt.Substring(lastslashPos + 1);   // the full file name after the last slash
-                                int lastdotPos = ttPurefile.LastIndexOf(".");     
+                                int lastslashPos = exePath.LastIndexOf("\\");
+                                string exeFileName= exePath.Substring(lastslashPos + 1);   // the full file name after the last slash
+                                int lastdotPos = exeFileName.LastIndexOf(".");     
                                 if(lastdotPos == -1)    // this means no dot in this file ==> no extension name
                                 {                             //  so if we cannot find the file, we should add .exe
-                                    tt +=".exe";
+                                    exePath +=".exe";
                                 }
 
-                                if (File.Exists(tt))
+                                if (File.Exists(exePath))
                                 {
-                                    SilentInstallExe = tt;
+                                    SilentInstallExe = exePath;
                                 }
                                 else
                                 {
-                                    SilentInstallExe = string.Format( "{0}" , cvaDirName + tt);
+                                    SilentInstallExe = string.Format( "{0}" , cvaDirName + exePath);
                                 }
                             }
 
@@ -623,9 +623,9 @@ namespace Rebecca.Managers
                         string mainDir = "";   //For "PassCode" file
                         mainDir = "";
                         // cvaDir is the parent of CVA file
-                        int temp2;
-                        temp2 = cvaPath.LastIndexOf("\\");
-                        mainDir = cvaPath.Substring(0, temp2 + 1);
+                        int lastBackslashPos;
+                        lastBackslashPos = cvaPath.LastIndexOf("\\");
+                        mainDir = cvaPath.Substring(0, lastBackslashPos + 1);
                 
                         #region "Read pass code"
                         string pcpath = string.Format( "{0}\\PassCode" , mainDir);
@@ -744,9 +744,9 @@ namespace Rebecca.Managers
                                     }
                                     else if (header == "System Information")
                                     {
-                                        string sesString = string.Format("=0x{0}" , SysID);
-                                        int sesPos = aLine.IndexOf(sesString);
-                                        if (!isSupportedSysID && sesPos != -1)
+                                        string sysIdToken = string.Format("=0x{0}" , SysID);
+                                        int sysIdPos = aLine.IndexOf(sysIdToken);
+                                        if (!isSupportedSysID && sysIdPos != -1)
                                         {
                                             isSupportedSysID = true;
                                         }
@@ -791,14 +791,14 @@ namespace Rebecca.Managers
                                             }
 
                                             // To separate exe and para. Here we assume no double quote around exe name 
-                                            string tt = "";
+                                            string exePath = "";
                                             if (temp.StartsWith("\""))
                                             {                    // start with double quote - e.g. "i386\setupall.exe" -s"
                                                 int dqPos = temp.IndexOf("\"", 1);
                                                 if (dqPos != -1)
                                                 {
-                                                    tt = temp.Substring(0, dqPos + 1);
-                                                    if (temp.Length > (tt.Length + 1))   // there must be other character after \"
+                                                    exePath = temp.Substring(0, dqPos + 1);
+                                                    if (temp.Length > (exePath.Length + 1))   // there must be other character after \"
                                                     {
                                                         inst.SilentInstallPara = temp.Substring(dqPos + 1);
                                                     }
@@ -809,35 +809,35 @@ namespace Rebecca.Managers
                                                 int spacePos = temp.IndexOf(" ");
                                                 if (spacePos == -1)
                                                 {                  // No space - e.g. setupall.exe
-                                                    tt = temp;
+                                                    exePath = temp;
                                                 }
                                                 else
                                                 {                          // Has space - e.g. setupall.exe -s
-                                                    tt = temp.Substring(0, spacePos);
+                                                    exePath = temp.Substring(0, spacePos);
                                                     inst.SilentInstallPara = temp.Substring(spacePos + 1);
                                                 }
                                             }
 
-                                            if (tt.StartsWith("\"") && tt.EndsWith("\""))
+                                            if (exePath.StartsWith("\"") && exePath.EndsWith("\""))
                                             {  // To remove the quotes like "JRE\setup.exe"
-                                                tt = tt.Trim('"');
+                                                exePath = exePath.Trim('"');
                                             }
                                             inst.SilentInstallPara = inst.SilentInstallPara.Trim();
                                             // For split/hotpatch
-                                            int lastslashPos = tt.LastIndexOf("\\");
-                                            string ttPurefile= tt.Substring(lastslashPos + 1);   // the full file name after the last slash
-                                            int lastdotPos = ttPurefile.LastIndexOf(".");     
+                                            int lastslashPos = exePath.LastIndexOf("\\");
+                                            string exeFileName= exePath.Substring(lastslashPos + 1);   // the full file name after the last slash
+                                            int lastdotPos = exeFileName.LastIndexOf(".");     
                                             if(lastdotPos == -1)    // this means no dot in this file ==> no extension name
                                             {                             //  so if we cannot find the file, we should add .exe
-                                                tt +=".exe";
+                                                exePath +=".exe";
                                             }
-                                            if (File.Exists(tt))
+                                            if (File.Exists(exePath))
                                             {
-                                                inst.SilentInstallExe = tt;
+                                                inst.SilentInstallExe = exePath;
                                             }
                                             else
                                             {
-                                                inst.SilentInstallExe = string.Format( "{0}" , mainDir + tt);
+                                                inst.SilentInstallExe = string.Format( "{0}" , mainDir + exePath);
                                             }
                                         }
 

@@ -25,10 +25,10 @@ namespace Rebecca.Pages
 
         static void ThreadProc()
         {
-            var sds = new StringBuilder();
-            sds.AppendFormat(" {0}", TranslationManager.GetString(623));
-            sds.Replace(" 00", "");
-            System.Windows.MessageBox.Show(sds.ToString());
+            var message = new StringBuilder();
+            message.AppendFormat(" {0}", TranslationManager.GetString(623));
+            message.Replace(" 00", "");
+            System.Windows.MessageBox.Show(message.ToString());
         }
 
 

@@ -708,10 +708,10 @@ namespace Rebecca.Pages
                 if (this._HighlightedItem.MediaType == RecoveryMediaRequirement.MEDIA_TYPE.USB_FLASH_DRIVE)
                 {
                     string messageString = TranslationManager.GetString(673);
-                    string yesString = TranslationManager.GetString(105);
-                    string noString = TranslationManager.GetString(102);
-                    messageString = messageString.Replace("00", noString);
-                    messageString = messageString.Replace("01", yesString);
+                    string okString = TranslationManager.GetString(105);
+                    string cancelString = TranslationManager.GetString(102);
+                    messageString = messageString.Replace("00", cancelString);
+                    messageString = messageString.Replace("01", okString);
 
                     StringBuilder strMessage = new StringBuilder();
                     strMessage.AppendFormat("{0}{1}", TranslationManager.GetString(670), Environment.NewLine);
@@ -792,32 +792,32 @@ namespace Rebecca.Pages
         /// the last one wins. It returns an empty string when nothing matches or WMI throws a
         /// ManagementException.
         /// </summary>
-        static string GetDriveModelNameFromDriveLetter(string drv)
+        static string GetDriveModelNameFromDriveLetter(string driveLetter)
         {
             string ModelName = "";
 
             try
             {
-                string dl = (drv + ":");
+                string dl = (driveLetter + ":");
 
                 string deviceId = string.Empty;
 
-                var q = @"ASSOCIATORS OF {Win32_LogicalDisk.DeviceID='" + EscapeWql(dl) + "'} WHERE AssocClass = Win32_LogicalDiskToPartition";
+                var query = @"ASSOCIATORS OF {Win32_LogicalDisk.DeviceID='" + EscapeWql(dl) + "'} WHERE AssocClass = Win32_LogicalDiskToPartition";
 
-                ManagementObjectSearcher searcher = new ManagementObjectSearcher(q);
+                ManagementObjectSearcher searcher = new ManagementObjectSearcher(query);
                 ManagementObjectCollection collection = searcher.Get();
 
 
 
-                foreach (ManagementObject b in collection)
+                foreach (ManagementObject partition in collection)
                 {
-                    q = @"ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + EscapeWql(Convert.ToString(b["DeviceID"])) + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition";
-                    ManagementObjectSearcher searcher2 = new ManagementObjectSearcher(q);
+                    query = @"ASSOCIATORS OF {Win32_DiskPartition.DeviceID='" + EscapeWql(Convert.ToString(partition["DeviceID"])) + "'} WHERE AssocClass = Win32_DiskDriveToDiskPartition";
+                    ManagementObjectSearcher searcher2 = new ManagementObjectSearcher(query);
                     ManagementObjectCollection collection2 = searcher2.Get();
 
-                    foreach (ManagementObject c in collection2)
+                    foreach (ManagementObject diskDrive in collection2)
                     {
-                        deviceId = c["DeviceID"].ToString();
+                        deviceId = diskDrive["DeviceID"].ToString();
                     }
                     collection2.Dispose();
                     searcher2.Dispose();

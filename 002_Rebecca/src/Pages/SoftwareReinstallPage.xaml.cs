@@ -291,8 +291,8 @@ namespace Rebecca.Pages
                     listBoxitem._ver.Visibility = Visibility.Visible;
                 }
 
-                var lang2 = TranslationManager.Lang.ToLower();
-                if (lang2 == "zh-hk" || lang2 == "zh-tw" || lang2 == "zh-tz")
+                var lang = TranslationManager.Lang.ToLower();
+                if (lang == "zh-hk" || lang == "zh-tw" || lang == "zh-tz")
                 {
                     FontFamily ft1 = new FontFamily("Microsoft JhengHei");
                     listBoxitem._ver.FontFamily = ft1;
@@ -443,8 +443,8 @@ namespace Rebecca.Pages
 
                     #endregion
 
-                    var lang1 = TranslationManager.Lang.ToLower();
-                    if (lang1 == "zh-hk" || lang1 == "zh-tw" || lang1 == "zh-tz")
+                    var lang = TranslationManager.Lang.ToLower();
+                    if (lang == "zh-hk" || lang == "zh-tw" || lang == "zh-tz")
                     {
                         FontFamily ft1 = new FontFamily("Microsoft JhengHei");
                         _description.FontFamily = ft1;

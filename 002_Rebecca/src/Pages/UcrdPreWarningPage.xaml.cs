@@ -27,12 +27,12 @@ namespace Rebecca.Pages
             string LanguageSetting = TranslationManager.Lang;
             if ((LanguageSetting == "zh-hk") || (LanguageSetting == "zh-tw") || (LanguageSetting == "zh-tz"))
             {
-                FontFamily ttf_16 = new FontFamily("Microsoft JhengHei");
-                _Para01.FontFamily = ttf_16;
-                _allowText.FontFamily = ttf_16;
-                _continueButton.FontFamily = ttf_16;
-                _HomeButton.FontFamily = ttf_16;
-                _Subtitle.FontFamily = ttf_16;
+                FontFamily fontJh = new FontFamily("Microsoft JhengHei");
+                _Para01.FontFamily = fontJh;
+                _allowText.FontFamily = fontJh;
+                _continueButton.FontFamily = fontJh;
+                _HomeButton.FontFamily = fontJh;
+                _Subtitle.FontFamily = fontJh;
 
                 _Para01.FontWeight = FontWeights.Normal;
                 _allowText.FontWeight = FontWeights.Normal;
@@ -77,15 +77,15 @@ namespace Rebecca.Pages
             string StrPara01 = TranslationManager.GetString(602);
             string Backup = TranslationManager.GetString(645);
             StrPara01 = StrPara01.Replace("00", Backup);
-            string[] Bolder = StrPara01.Split(new string[] { Backup }, StringSplitOptions.None);
+            string[] segments = StrPara01.Split(new string[] { Backup }, StringSplitOptions.None);
             _Para01.Inlines.Clear();
-            _Para01.Inlines.Add(new Run(Bolder[0]));
-            for (int i = 1; i < Bolder.Length; i++)
+            _Para01.Inlines.Add(new Run(segments[0]));
+            for (int i = 1; i < segments.Length; i++)
             {
                 Bold boldtext = new Bold();
                 boldtext.Inlines.Add(Backup);
                 _Para01.Inlines.Add(boldtext);
-                _Para01.Inlines.Add(new Run(Bolder[i]));
+                _Para01.Inlines.Add(new Run(segments[i]));
             }
 
 			_allowText.Text =         TranslationManager.GetString(603);

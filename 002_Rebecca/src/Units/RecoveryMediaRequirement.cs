@@ -83,7 +83,7 @@ namespace Rebecca.Units
                                 StreamWriter writer = new System.IO.StreamWriter(fileStream, Encoding.Unicode);
 
 
-                                long discSize = 0;
+                                long firstDiscFilesSize = 0;
                                 int PieceSize = ConfigManager.MediaInfo.GetMediaCapacity(MediaType);
                                 LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("PieceSize={0}", PieceSize));
 
@@ -104,17 +104,17 @@ namespace Rebecca.Units
                                     {
                                         System.IO.FileInfo sourceFileInfo = new System.IO.FileInfo(pairing.SourcePathName);
 
-                                        discSize += sourceFileInfo.Length;
+                                        firstDiscFilesSize += sourceFileInfo.Length;
 
 
-                                        LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("{0} Size:{1} Total Size:{2}", pairing.SourcePathName, sourceFileInfo.Length, discSize));
+                                        LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("{0} Size:{1} Total Size:{2}", pairing.SourcePathName, sourceFileInfo.Length, firstDiscFilesSize));
 
                                     }
                                 }
 
                                 // 從第2片碟開始之後檔案大小的計算 offset
-                                discSize += (5 * 1024 * 1024); // 5M
-                                LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("Finished file search FirstDiscSystemFileSize {0}", discSize));
+                                firstDiscFilesSize += (5 * 1024 * 1024); // 5M
+                                LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("Finished file search FirstDiscSystemFileSize {0}", firstDiscFilesSize));
 
 
                                 LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("---handle image swm file---"));
@@ -126,26 +126,26 @@ namespace Rebecca.Units
                                 List<FilePairing> swmfiles = new List<FilePairing>();
                                 int index = 1;
                                 string windowsinstall = (RecoveryPartitionManager.BaseWimPathName == "") ? "" : System.IO.Path.GetDirectoryName(RecoveryPartitionManager.BaseWimPathName);
-                                string instamgeFileName = @"\install.swm";
-                                string windowsinstallFile = (String.Format("{0}{1}", windowsinstall, instamgeFileName));
+                                string imageTargetName = @"\install.swm";
+                                string windowsinstallFile = (String.Format("{0}{1}", windowsinstall, imageTargetName));
                                 while (File.Exists(windowsinstallFile))
                                 {
                                     System.IO.FileInfo windowsSourceFileInfo = new System.IO.FileInfo(windowsinstallFile);
-                                    FilePairing windowFile = new FilePairing(windowsinstallFile, instamgeFileName, System.IO.FileAttributes.Normal, windowsSourceFileInfo.Length);
+                                    FilePairing windowFile = new FilePairing(windowsinstallFile, imageTargetName, System.IO.FileAttributes.Normal, windowsSourceFileInfo.Length);
 
-                                    int ii = 0;
+                                    int insertIndex = 0;
                                     foreach (FilePairing swm in swmfiles)
                                     {
                                         if (windowFile.Length <= swm.Length)
-                                            ii++;
+                                            insertIndex++;
                                     }
 
 
-                                    swmfiles.Insert(ii, windowFile);
+                                    swmfiles.Insert(insertIndex, windowFile);
 
                                     index++;
-                                    instamgeFileName = (String.Format(@"\install{0}.swm", index));
-                                    windowsinstallFile = (String.Format("{0}{1}", windowsinstall, instamgeFileName));
+                                    imageTargetName = (String.Format(@"\install{0}.swm", index));
+                                    windowsinstallFile = (String.Format("{0}{1}", windowsinstall, imageTargetName));
                                 }
 
                                 #endregion
@@ -153,47 +153,47 @@ namespace Rebecca.Units
                                     #region handle FACTORY UPDATE SWM file
                                 index = 1;
                                 string factoryupdate = System.IO.Path.GetDirectoryName(RecoveryPartitionManager.FactoryUpdatePathRoot);
-                                string factoryupdateimagFilegiName = (@"\factoryupdate.swm");
-                                string factoryupdateimagFileName = (String.Format("{0}{1}", factoryupdate, factoryupdateimagFilegiName));
-                                while (File.Exists(factoryupdateimagFileName))
+                                string factoryUpdateTargetName = (@"\factoryupdate.swm");
+                                string factoryUpdatePathName = (String.Format("{0}{1}", factoryupdate, factoryUpdateTargetName));
+                                while (File.Exists(factoryUpdatePathName))
                                 {
-                                    int ii = 0;
-                                    System.IO.FileInfo factoryupdateSourceFileInfo = new System.IO.FileInfo(factoryupdateimagFileName);
-                                    FilePairing factoryupdateFile = new FilePairing(factoryupdateimagFileName, factoryupdateimagFilegiName, System.IO.FileAttributes.Normal, factoryupdateSourceFileInfo.Length);
+                                    int insertIndex = 0;
+                                    System.IO.FileInfo factoryupdateSourceFileInfo = new System.IO.FileInfo(factoryUpdatePathName);
+                                    FilePairing factoryupdateFile = new FilePairing(factoryUpdatePathName, factoryUpdateTargetName, System.IO.FileAttributes.Normal, factoryupdateSourceFileInfo.Length);
 
                                     foreach (FilePairing swm in swmfiles)
                                     {
                                         if (factoryupdateFile.Length <= swm.Length)
-                                            ii++;
+                                            insertIndex++;
                                     }
 
-                                    swmfiles.Insert(ii, factoryupdateFile);
+                                    swmfiles.Insert(insertIndex, factoryupdateFile);
 
 
                                     index++;
-                                    factoryupdateimagFilegiName = (String.Format(@"\factoryupdate{0}.swm", index));
-                                    factoryupdateimagFileName = (String.Format("{0}{1}", factoryupdate, factoryupdateimagFilegiName));
+                                    factoryUpdateTargetName = (String.Format(@"\factoryupdate{0}.swm", index));
+                                    factoryUpdatePathName = (String.Format("{0}{1}", factoryupdate, factoryUpdateTargetName));
                                 }
 
                                 #endregion
                                 LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("--- handle FACTORY UPDATE WIM file ---"));
                                 #region handle FACTORY UPDATE WIM file
                                 factoryupdate = System.IO.Path.GetDirectoryName(RecoveryPartitionManager.FactoryUpdatePathRoot);
-                                factoryupdateimagFilegiName = (@"\factoryupdate.wim");
-                                factoryupdateimagFileName = (String.Format("{0}{1}", factoryupdate, factoryupdateimagFilegiName));
-                                if (File.Exists(factoryupdateimagFileName))
+                                factoryUpdateTargetName = (@"\factoryupdate.wim");
+                                factoryUpdatePathName = (String.Format("{0}{1}", factoryupdate, factoryUpdateTargetName));
+                                if (File.Exists(factoryUpdatePathName))
                                 {
-                                    int ii = 0;
-                                    System.IO.FileInfo factoryupdateSourceFileInfo = new System.IO.FileInfo(factoryupdateimagFileName);
-                                    FilePairing factoryupdateFile = new FilePairing(factoryupdateimagFileName, factoryupdateimagFilegiName, System.IO.FileAttributes.Normal, factoryupdateSourceFileInfo.Length);
+                                    int insertIndex = 0;
+                                    System.IO.FileInfo factoryupdateSourceFileInfo = new System.IO.FileInfo(factoryUpdatePathName);
+                                    FilePairing factoryupdateFile = new FilePairing(factoryUpdatePathName, factoryUpdateTargetName, System.IO.FileAttributes.Normal, factoryupdateSourceFileInfo.Length);
 
                                     foreach (FilePairing swm in swmfiles)
                                     {
                                         if (factoryupdateFile.Length <= swm.Length)
-                                            ii++;
+                                            insertIndex++;
                                     }
 
-                                    swmfiles.Insert(ii, factoryupdateFile);
+                                    swmfiles.Insert(insertIndex, factoryupdateFile);
 
                                 }
 
@@ -218,7 +218,7 @@ namespace Rebecca.Units
                                         FilePairing file = swmfiles[i];
                                         if (cnt == 1)
                                         {
-                                            comparativeSize = UnitConvert.ByteToMB(size + file.Length + discSize);//當disk==1包含系統檔案大小
+                                            comparativeSize = UnitConvert.ByteToMB(size + file.Length + firstDiscFilesSize);//當disk==1包含系統檔案大小
                                         }
                                         else
                                         {
@@ -241,7 +241,7 @@ namespace Rebecca.Units
                                     if (cnt == 1)
                                     {
                                         singleMediaDependencyFiles.AddRange(firstDiskFilesPairing);// 這邊要加上第一顆disc的檔案 
-                                        size += discSize;
+                                        size += firstDiscFilesSize;
                                     }
 
                                     LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format("MediaRequirement: Size is over with current disc. DiskCnt={0} compSize={1}", cnt, comparativeSize));
@@ -254,11 +254,11 @@ namespace Rebecca.Units
                                     writer.WriteLine(string.Format("Size={0}", size));
 
                                     int subIndex = 0;
-                                    foreach (FilePairing pairf in singleMediaDependencyFiles)
+                                    foreach (FilePairing pairing in singleMediaDependencyFiles)
                                     {
                                         subIndex++;
-                                        writer.WriteLine(string.Format("source{0}={1}", subIndex, pairf.SourcePathName.Substring(2)));
-                                        writer.WriteLine(string.Format("target{0}={1}", subIndex, pairf.TargetPathName));
+                                        writer.WriteLine(string.Format("source{0}={1}", subIndex, pairing.SourcePathName.Substring(2)));
+                                        writer.WriteLine(string.Format("target{0}={1}", subIndex, pairing.TargetPathName));
                                     }
                                 }
                                 #endregion
@@ -301,28 +301,26 @@ namespace Rebecca.Units
 
 
                             // ( Wim factoryupdate ) to check factoryupdate + install.swm + factoryupdate.swm // factoryupdate.wim is not involved.
-                            long SystemSize = 0;
-                            SystemSize += RecoveryPartitionManager.GetImageSizeInByte(false);
+                            long SystemSize = RecoveryPartitionManager.GetImageSizeInByte(false);
 
                             SystemSize += RecoveryPartitionManager.GetFactorySizeInByte();// 考慮腳本更新所佔空間
-                            long factorySize = UnitConvert.ByteToMB(SystemSize);
+                            long sizeMB = UnitConvert.ByteToMB(SystemSize);
 
-                            int discCnt = 0;
-                            if (factorySize <= PieceSize)
+                            if (sizeMB <= PieceSize)
                                 return false;
 
 
                             // windows + Osimage + restorefeactoryfilder
                             SystemSize = RecoveryPartitionManager.GetImageSizeInByte(true);
-                            factorySize = UnitConvert.ByteToMB(SystemSize);
+                            sizeMB = UnitConvert.ByteToMB(SystemSize);
 
               
-                            discCnt = (int)Math.Ceiling((double)(factorySize * 1.0 / PieceSize));
+                            int discCnt = (int)Math.Ceiling(sizeMB * 1.0 / PieceSize);
                      
-                            long FactorySize = UnitConvert.ByteToMB(RecoveryPartitionManager.GetFactorySizeInByte());
-                            long RestSize = PieceSize * discCnt - factorySize;
-                            // if lastpiece restSize < factorySize, it means lastpiece only left factoryupdate files.
-                            if (RestSize < FactorySize)
+                            long factorySizeMB = UnitConvert.ByteToMB(RecoveryPartitionManager.GetFactorySizeInByte());
+                            long RestSize = PieceSize * discCnt - sizeMB;
+                            // if lastpiece restSize < factorySizeMB, it means lastpiece only left factoryupdate files.
+                            if (RestSize < factorySizeMB)
                                 return true;
                             else
                                 return false;
