@@ -421,7 +421,7 @@ namespace Rebecca
             {
                 string driveLetter = recorder.DriveLetter.Substring(0, 1);
                 MsftDiscFormat2Data burner;
-                if (RecorderManager.GetBurnerObject(driveLetter, out burner) != 0)
+                if (RecorderManager.GetBurnerObject(driveLetter, out burner) != (int)ERROR_STATUS.SUCCESS)
                 {
                     continue;
                 }

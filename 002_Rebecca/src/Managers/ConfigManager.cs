@@ -57,9 +57,7 @@ namespace Rebecca.Managers
 					RegistryKey key = Registry.LocalMachine.OpenSubKey(RegSubKey, false);
 					if (key != null)
 					{
-						object Obj = null;
-
-						Obj = key.GetValue(RegKey);
+						object Obj = key.GetValue(RegKey);
 
 						if (Obj != null)
 						{
@@ -176,9 +174,7 @@ namespace Rebecca.Managers
 			{
 				get
 				{
-					string Value = "";
-
-					Value = @"C:\Windows\System32\Diskpart.exe";
+					string Value = @"C:\Windows\System32\Diskpart.exe";
 
 					return Value;
 				}
@@ -191,9 +187,7 @@ namespace Rebecca.Managers
 			{
 				get
 				{
-					string Value = "";
-
-					Value = @"C:\Windows\System32\Dism.exe";
+					string Value = @"C:\Windows\System32\Dism.exe";
 
 					return Value;
 				}
@@ -206,9 +200,7 @@ namespace Rebecca.Managers
 			{
 				get
 				{
-					string Value = "";
-
-					Value = @"C:\Windows\System32\REAgentC.exe";
+					string Value = @"C:\Windows\System32\REAgentC.exe";
 
 					return Value;
 				}

@@ -60,8 +60,7 @@ namespace Rebecca.Managers
                     var queryRecorders = recorders.Where(info => info.DriveLetter == string.Format(@"{0}:\", driveLetter));
                     if (queryRecorders.Count() != 1)
                     {
-                        string errMsg = "";
-                        errMsg = string.Format("queryRecorders.Count = {0}", queryRecorders.Count());
+                        string errMsg = string.Format("queryRecorders.Count = {0}", queryRecorders.Count());
                         LogManager.LogMsg(LogManager.E_LEVEL.CRITICAL, errMsg);
                         break;
                     }
@@ -129,8 +128,7 @@ namespace Rebecca.Managers
                     var queryRecorders = recorders.Where(info => info.DriveLetter == string.Format(@"{0}:\", driveLetter));
                     if (queryRecorders.Count() != 1)
                     {
-                        string errMsg = "";
-                        errMsg = string.Format("Director::Worker_CreateRecoveryDisk: queryRecorders.Count = {0}", queryRecorders.Count());
+                        string errMsg = string.Format("Director::Worker_CreateRecoveryDisk: queryRecorders.Count = {0}", queryRecorders.Count());
                         LogManager.LogMsg(LogManager.E_LEVEL.CRITICAL, errMsg);
                         break;
                     }

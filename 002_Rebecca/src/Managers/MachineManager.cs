@@ -329,8 +329,7 @@ namespace Rebecca.Managers
                 RegistryKey subkey = Registry.LocalMachine.OpenSubKey(subkeyName, false);
                 if (subkey != null)
                 {
-                    object val = null;
-                    val = subkey.GetValue("EditionID");
+                    object val = subkey.GetValue("EditionID");
                     if (val != null)
                     {
                         edition = val.ToString();

@@ -327,14 +327,11 @@ namespace Rebecca.Managers
                     {
                         ImageData = new byte[encryptSizeInByte * 2];
 
-                        byte[] tmpArr = null;
-
-                        tmpArr = ImageReader.ReadBytes(encryptSizeInByte);
+                        byte[] tmpArr = ImageReader.ReadBytes(encryptSizeInByte);
                         tmpArr.CopyTo(ImageData, 0);
 
 
                         ImageReader.BaseStream.Position = (dataOffset + realSize - encryptSizeInByte);
-                        tmpArr = null;
                         tmpArr = ImageReader.ReadBytes(encryptSizeInByte);
                         tmpArr.CopyTo(ImageData, encryptSizeInByte);
 
@@ -441,14 +438,11 @@ namespace Rebecca.Managers
                     {
                         ImageData = new byte[encryptSizeInByte * 2];
 
-                        byte[] tmpArr = null;
-
-                        tmpArr = ImageReader.ReadBytes(encryptSizeInByte);
+                        byte[] tmpArr = ImageReader.ReadBytes(encryptSizeInByte);
                         tmpArr.CopyTo(ImageData, 0);
 
 
                         ImageReader.BaseStream.Position = (realSize - encryptSizeInByte);
-                        tmpArr = null;
                         tmpArr = ImageReader.ReadBytes(encryptSizeInByte);
                         tmpArr.CopyTo(ImageData, encryptSizeInByte);
 

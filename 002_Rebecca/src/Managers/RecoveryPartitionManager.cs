@@ -288,7 +288,7 @@ namespace Rebecca.Managers
 
             if (useFixedToolsetSize)
             {
-                filesize += UnitConvert.MBToByte(800);
+                filesize += UnitConvert.MBToByte(RecoveryMediaInfoManager.sizeDefaultPE);
 
                 // Issue 215832: If Platform does not care recovery partition size, dynamically check all SWM binaries.
                 string installPathInRP = RecoveryPartitionManager.BaseWimPathName; // installPath 

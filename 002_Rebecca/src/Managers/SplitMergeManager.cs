@@ -248,7 +248,7 @@ namespace Rebecca.Managers
                         }
                         else
                         {
-                            buffer = binReader.ReadBytes((int)10240);
+                            buffer = binReader.ReadBytes(10240);
                         }
 
                         binWriter.Write(buffer);
@@ -352,7 +352,7 @@ namespace Rebecca.Managers
                         }
                         else
                         {
-                            buffer = binReader.ReadBytes((int)10240);
+                            buffer = binReader.ReadBytes(10240);
                         }
 
                         // write

@@ -202,11 +202,9 @@ namespace Rebecca.Managers
             #region "Read cva content"
             // return path name
             CvaPathName = cvaPath;
-            string cvaDirName = "";
-
             // directory of the cva file
             int lastBackslashPos = cvaPath.LastIndexOf("\\");
-            cvaDirName = cvaPath.Substring(0, (lastBackslashPos + 1));
+            string cvaDirName = cvaPath.Substring(0, (lastBackslashPos + 1));
 
             // create a Stream
             using (StreamReader sr = new StreamReader(cvaPath))
@@ -620,12 +618,9 @@ namespace Rebecca.Managers
                         inst.ReturnCodeList = new List<string>();
                         inst.IgnoreProcNameList = new List<string>();
 
-                        string mainDir = "";   //For "PassCode" file
-                        mainDir = "";
                         // cvaDir is the parent of CVA file
-                        int lastBackslashPos;
-                        lastBackslashPos = cvaPath.LastIndexOf("\\");
-                        mainDir = cvaPath.Substring(0, lastBackslashPos + 1);
+                        int lastBackslashPos = cvaPath.LastIndexOf("\\");
+                        string mainDir = cvaPath.Substring(0, lastBackslashPos + 1);   //For "PassCode" file
                 
                         #region "Read pass code"
                         string pcpath = string.Format( "{0}\\PassCode" , mainDir);

@@ -284,9 +284,7 @@ namespace Rebecca.Pages
 
 
             {
-                String str = "";
-
-                str = TranslationManager.GetString((Int32)E_LID.ID_DVD_IS_READY).Replace("00", mediaTypeString);
+                String str = TranslationManager.GetString((Int32)E_LID.ID_DVD_IS_READY).Replace("00", mediaTypeString);
                 _EntryList[0]._Description.Text = str;
             }
         }
@@ -449,10 +447,7 @@ namespace Rebecca.Pages
             int result = Convert.ToInt32(e.Result);
             if (result == Convert.ToInt32(Director.E_REPORT.SUCCESS))
             {
-                RecoveryMediaRequirement.MEDIA_TYPE m_MediaType;
-                m_MediaType = _MediaRequirement.MediaType;
-
-                switch (m_MediaType)
+                switch (_MediaRequirement.MediaType)
                 {
                     case RecoveryMediaRequirement.MEDIA_TYPE.USB_FLASH_DRIVE:
                         {

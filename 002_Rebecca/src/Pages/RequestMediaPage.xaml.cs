@@ -179,8 +179,7 @@ namespace Rebecca.Pages
         /// </summary>
         void ODDCapabilityChecker_DoWork(object sender, DoWorkEventArgs e)
         {
-            List<BurnLibrary.Info.PROFILE_TYPE> SupportedList = MachineManager.GetWritableDiscTypeList();
-            e.Result = SupportedList;
+            e.Result = MachineManager.GetWritableDiscTypeList();
         }
         /// <summary>
         /// Runs on the thread that started the worker. It rebuilds _panel from the new profile
@@ -633,10 +632,9 @@ namespace Rebecca.Pages
                 // are hidden again and the page keeps waiting.
                 for (int i = 0; i < _panel.Children.Count; i++)
                 {
-                    UCRDMediaTypeItem ucItem = null;
                     if(_panel.Children[i] is UCRDMediaTypeItem)
                     {
-                        ucItem = (_panel.Children[i] as UCRDMediaTypeItem);
+                        UCRDMediaTypeItem ucItem = _panel.Children[i] as UCRDMediaTypeItem;
                         if (ucItem.MediaType == mediaType)
                         {
                             ucItem.Highlight();

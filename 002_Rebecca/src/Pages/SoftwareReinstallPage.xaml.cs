@@ -113,10 +113,10 @@ namespace Rebecca.Pages
                                     Brushes.Black);
             }
 
-            _count = new List<int>(3);
-            _selectedCount = new List<int>(3);
+            _count = new List<int>((int)E_SOFTWARE_TYPE.COUNT);
+            _selectedCount = new List<int>((int)E_SOFTWARE_TYPE.COUNT);
 
-            for (int i = 0; i < 3; i++)
+            for (int i = 0; i < (int)E_SOFTWARE_TYPE.COUNT; i++)
             {
                 _count.Add(0);
                 _selectedCount.Add(0);
@@ -258,8 +258,7 @@ namespace Rebecca.Pages
                     }
                     else
                     {
-                        Exception exception = new Exception();
-                        throw exception;
+                        throw new Exception();
                     }
                 }
 
@@ -583,7 +582,6 @@ namespace Rebecca.Pages
                 }
             }
 
-            bool found = false;
             int currentCount = 1;
             int totalCount = 0;
 
@@ -608,7 +606,6 @@ namespace Rebecca.Pages
                             if (listItem.eStatus == SwListBoxItem.Status.INSTALLED)
                             {
                                 currentCount++;
-                                found = true;
                             }
 
                             if (listItem.eStatus == SwListBoxItem.Status.PENDING)
@@ -641,14 +638,13 @@ namespace Rebecca.Pages
             {
                 if (HasSuccessInstall)
                 {
-                    string firstLine = "";
                     StringBuilder builder = new StringBuilder();
                     builder.AppendFormat("{0}", TranslationManager.GetString(E_TRS_INDEX.IDX_REINSTALL_SUCCESSFUL));
                     builder.AppendFormat("\r\n");
                     builder.AppendFormat("{0}", TranslationManager.GetString(E_TRS_INDEX.IDX_REBOOT_REQUESTED));
-                    firstLine = builder.ToString();
+                    string message = builder.ToString();
                     
-                    this.Dispatcher.BeginInvoke(PostInstallComplete, new object[] { firstLine, null });
+                    this.Dispatcher.BeginInvoke(PostInstallComplete, new object[] { message, null });
                     _installButton.Content = TranslationManager.GetString(E_TRS_INDEX.IDX_CANCEL);
                 }
             }
