@@ -8,7 +8,6 @@ using System.Management;
 using System.ComponentModel;
 using System.Runtime.InteropServices;
 using System.Text.RegularExpressions;
-using LogWriter;
 using BurnLibrary.Manager;
 using BurnLibrary.Info;
 using ROOT.CIMV2.Win32;

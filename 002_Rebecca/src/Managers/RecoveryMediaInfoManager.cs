@@ -9,7 +9,6 @@ using System.Windows;
 using Rebecca.Units;
 using BurnLibrary;
 using System.Security.Cryptography;
-using Rebecca.Container;
 
 namespace Rebecca.Managers
 {

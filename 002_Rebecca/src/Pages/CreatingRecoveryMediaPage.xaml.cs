@@ -13,7 +13,6 @@ using Rebecca.Forms;
 using Rebecca.Helpers;
 using Rebecca.Managers;
 using Rebecca.Managers.Language;
-using Rebecca.Managers.Logging;
 using Rebecca.Units;
 using System.IO;
 

@@ -4,7 +4,6 @@ using System.Windows.Controls;
 using System.Windows.Threading;
 using System.Windows.Media;
 using System.ComponentModel;
-using BurnCommon;
 
 namespace Rebecca.Pages
 {

@@ -7,10 +7,4 @@ namespace Rebecca.Units
 		public string Root = "";
 		public List<string> IgnoreFolders = new List<string>();
 	}
-
-	class SoftwareSourceRule2
-	{
-		public string Root = "";
-		public List<string> IgnoreFolders = new List<string>();
-	}
 }
