@@ -475,7 +475,7 @@ namespace Rebecca.Pages
 
             _FormatText.Visibility = Visibility.Visible;
 
-            DriveInfo di = new DriveInfo(@_DriveLetter);
+            DriveInfo di = new DriveInfo(_DriveLetter);
 
             //Show model name and size
             if (di.VolumeLabel != "")
@@ -547,7 +547,7 @@ namespace Rebecca.Pages
                             mediaType = RecoveryMediaRequirement.MEDIA_TYPE.DVD;
                             this._FormatText.Text = "";
                             this._FormatText.Visibility = Visibility.Collapsed;
-                            DriveInfo di = new DriveInfo(@_DriveLetter);
+                            DriveInfo di = new DriveInfo(_DriveLetter);
                             _RemovableMediaModelName.Text = _DriveLetter + ":\\ " + GetDriveModelNameFromDriveLetter(_DriveLetter);
                             _RemovableMediaModelName.Visibility = Visibility.Visible;
                             break;
@@ -556,7 +556,7 @@ namespace Rebecca.Pages
                             mediaType = RecoveryMediaRequirement.MEDIA_TYPE.DVD_DL;
                             this._FormatText.Text = "";
                             this._FormatText.Visibility = Visibility.Collapsed;
-                            DriveInfo di1 = new DriveInfo(@_DriveLetter);
+                            DriveInfo di1 = new DriveInfo(_DriveLetter);
                             _RemovableMediaModelName.Text = _DriveLetter + ":\\ " + GetDriveModelNameFromDriveLetter(_DriveLetter);
                             _RemovableMediaModelName.Visibility = Visibility.Visible;
                             break;
@@ -574,7 +574,7 @@ namespace Rebecca.Pages
                     string prompt_Format = TranslationManager.GetString(666).Replace("00", UnitConvert.ByteToGB(RecoveryPartitionManager.GetRPUsedSpaceInByte()).ToString());
                     this._FormatText.Text = prompt_Format;
                     this._FormatText.Visibility = Visibility.Visible;
-                    DriveInfo di_U = new DriveInfo(@_DriveLetter);
+                    DriveInfo di_U = new DriveInfo(_DriveLetter);
                     if (!string.IsNullOrEmpty(di_U.VolumeLabel))
                     {
                         LogManager.LogMsg(LogManager.E_LEVEL.DEBUG, string.Format("di.VolumeLabel:{0}", di_U.VolumeLabel));
@@ -602,7 +602,7 @@ namespace Rebecca.Pages
                         string prompt_FormatFixed = TranslationManager.GetString(666).Replace("00", UnitConvert.ByteToGB(RecoveryPartitionManager.GetRPUsedSpaceInByte()).ToString());
                         this._FormatText.Text = prompt_FormatFixed;
                         this._FormatText.Visibility = Visibility.Visible;
-                        DriveInfo di_Fixed = new DriveInfo(@_DriveLetter);
+                        DriveInfo di_Fixed = new DriveInfo(_DriveLetter);
                         if (di_Fixed.VolumeLabel != "")
                         {
                             _RemovableMediaModelName.Text = _DriveLetter + ":\\ (" + di_Fixed.VolumeLabel + ") " + GetDriveModelNameFromDriveLetter(_DriveLetter) + " " + di_Fixed.TotalSize.ToString();
