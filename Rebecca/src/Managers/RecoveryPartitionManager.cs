@@ -292,7 +292,7 @@ namespace Rebecca.Managers
 
                 // Issue 215832: If Platform does not care recovery partition size, dynamically check all SWM binaries.
                 string installPathInRP = RecoveryPartitionManager.BaseWimPathName; // installPath 
-                string swm_folder = (installPathInRP == "") ? "" : Path.GetDirectoryName(installPathInRP);
+                string swm_folder = GetImageFolder(installPathInRP);
                 int i = 1;
                 string swm_target = string.Format(@"{0}\install.swm", swm_folder);
                 LogManager.LogMsg(LogManager.E_LEVEL.NORMAL, string.Format(@"SWM File {0} {1}", i, swm_target));
@@ -461,7 +461,7 @@ namespace Rebecca.Managers
                 // Issue 215832: If Platform does not care recovery partition size, dynamically check all SWM binaries.
                 int i = 1;
                 string swm_installPath = RecoveryPartitionManager.BaseWimPathName; // installPath 
-                string swm_folder = (swm_installPath == "") ? "" : Path.GetDirectoryName(swm_installPath);
+                string swm_folder = GetImageFolder(swm_installPath);
                 string swm_target = string.Format(@"{0}\install.swm", swm_folder);
                 while (File.Exists(swm_target))
                 {
@@ -478,7 +478,7 @@ namespace Rebecca.Managers
                 // Issue 215832: If Platform does not care recovery partition size, dynamically check all SWM binaries.
                 int i = 1;
                 string swm_installPath = RecoveryPartitionManager.BaseWimPathName; // installPath 
-                string swm_folder = (swm_installPath == "") ? "" : Path.GetDirectoryName(swm_installPath);
+                string swm_folder = GetImageFolder(swm_installPath);
                 string swm_target = string.Format(@"{0}\install.swm", swm_folder);
                 while (File.Exists(swm_target))
                 {
@@ -510,7 +510,7 @@ namespace Rebecca.Managers
                 // Issue 215832: If Platform does not care recovery partition size, dynamically check all SWM binaries.
                 int i = 1;
                 string swm_installPath = RecoveryPartitionManager.BaseWimPathName; // installPath 
-                string swm_folder = (swm_installPath == "") ? "" : Path.GetDirectoryName(swm_installPath);
+                string swm_folder = GetImageFolder(swm_installPath);
                 string swm_target = string.Format(@"{0}\install.swm", swm_folder);
                 while (File.Exists(swm_target))
                 {
@@ -528,7 +528,7 @@ namespace Rebecca.Managers
                 // Issue 215832: If Platform does not care recovery partition size, dynamically check all SWM binaries.
                 int i = 1;
                 string swm_installPath = RecoveryPartitionManager.BaseWimPathName; // installPath 
-                string swm_folder = (swm_installPath == "") ? "" : Path.GetDirectoryName(swm_installPath);
+                string swm_folder = GetImageFolder(swm_installPath);
                 string swm_target = string.Format(@"{0}\install.swm", swm_folder);
                 while (File.Exists(swm_target))
                 {
@@ -697,6 +697,14 @@ namespace Rebecca.Managers
                 LogManager.LogException(msg, e);
             }
 
+        }
+
+        /// <summary>
+        /// The folder of an image path such as BaseWimPathName, or "" when no image is named ("").
+        /// </summary>
+        public static string GetImageFolder(string imagePathName)
+        {
+            return (imagePathName == "") ? "" : Path.GetDirectoryName(imagePathName);
         }
 
         public static string BaseWimPathName

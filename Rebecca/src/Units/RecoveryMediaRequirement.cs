@@ -125,7 +125,7 @@ namespace Rebecca.Units
                                 long comparativeSize = 0;
                                 List<FilePairing> swmfiles = new List<FilePairing>();
                                 int index = 1;
-                                string windowsinstall = (RecoveryPartitionManager.BaseWimPathName == "") ? "" : System.IO.Path.GetDirectoryName(RecoveryPartitionManager.BaseWimPathName);
+                                string windowsinstall = RecoveryPartitionManager.GetImageFolder(RecoveryPartitionManager.BaseWimPathName);
                                 string imageTargetName = @"\install.swm";
                                 string windowsinstallFile = (String.Format("{0}{1}", windowsinstall, imageTargetName));
                                 while (File.Exists(windowsinstallFile))
